@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ComponentModel.DataAnnotations;
+
+namespace DortaVel.SimpleRest.Serialization.Attributes.Annotations
+{
+	[AttributeUsage(AttributeTargets.Property)]
+	public class FractionDigitsAttribute : ValidationAttribute
+	{
+		public readonly int MaximumDigigs;
+
+		public FractionDigitsAttribute(int maxDigits)
+		{
+			this.MaximumDigigs = maxDigits;
+		}
+
+		public override bool IsValid(object value)
+		{
+			if(value == null)
+				throw new ArgumentNullException("Null is not a valid value.");
+			
+			if(!ValidTypes.Contains(value.GetType()))
+				throw new ArgumentException("The value specified is not of the correct type to determine decimal digits.");
+
+			// Only '.' splits the text, so 3.14159 with a maximum of 2 fails, while 3.1 passes.
+			string[] portions = value.ToString().Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+			string decimalPorition = portions.Length > 1 ? portions[1] : null;
+
+			// Whole numbers have no fraction part and always pass.
+			if(decimalPorition == null)
+				return true;
+
+			if(decimalPorition.Length > this.MaximumDigigs)
+				return false;
+			return true;
+		}
+
+		static List<Type> ValidTypes = new List<Type>() {
+			typeof(decimal),
+			typeof(float),
+			typeof(double)
+		};
+	}
+}

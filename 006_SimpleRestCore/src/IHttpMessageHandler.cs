@@ -1,0 +1,15 @@
+namespace SimpleRest.Core
+{
+    public interface IHttpMessageHandler
+    {
+        /// <summary>
+        /// Returns a callback that receives the response, rather than returning the response
+        /// directly.
+        /// </summary>
+        ExecuteResponseHandler Execute(IHttpRequestMessage request);
+    }
+
+    public delegate void ExecuteResponseHandler(IHttpResponseMessage response);
+
+    public delegate void ErrorHandler(ErrorHandlerEventArgs e);
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace SimpleRest.Core.Routing.Attributes
+{
+    /// <summary>
+    /// When added to a method parameter, its value will be deserialized from the request body.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public class HttpBodyAttribute : System.Attribute
+    {
+    }
+}

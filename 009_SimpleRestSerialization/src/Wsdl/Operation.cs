@@ -1,0 +1,9 @@
+namespace SimpleRest.Serialization.Wsdl
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class Operation
+    {
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+
+using SimpleRest.Core.Extensions;
+using SimpleRest.Core;
+using SimpleRest.Core.Routing;
+using SimpleRest.Core.Extensions.Routes;
+
+namespace SimpleRest.WebTest
+{
+	/// <summary>
+	/// Example http application class. Performs an HTTP configuration and service/operation discovery
+	/// </summary>
+	/// <remarks>
+	/// Feel free to create custom error handler and createInstance delegates. 
+	/// Since this is part of API (see of it as http services infrastructure), 
+	/// IOC is considered. Indeed, any service instantiation itself is a concern since
+	/// services could require a constructor call along with dependencies dispatch.
+	/// </remarks>
+	public class Global : HttpApplicationBase
+	{
+		//factory method for creating service instances
+		static CreateInstanceHandler CreateService;
+		//error handler
+		static ErrorHandler HandleError;
+
+		public Global()
+		{
+			RouteUtility.IsNativeRouteRegistrationEnabled = false;
+		}
+
+		public override void Initialize(object obj, ApplicationExecutionEventArgs e)
+		{
+			ExtendedConfiguration configuration = ConfigurationFactory.CreateConfiguration(checkXmlRoot: true, 
+				isDefaultJsonMediaTypeFormatted: true, 
+				isDefaultXmlMediaTypeFormatted: true, 
+				isDescriptionEnabled: true, 
+				isXsdFormatted: true);
+			configuration.ErrorHandler = (args) =>
+			{
+				//use exception logger/tracer...
+				args.ResponseMessage.Content = (object)args.Exception.ToString();        
+			};
+			configuration.CreateServiceInstance = (service) =>
+			{
+				//use service factory/IOC...
+				return Activator.CreateInstance(service);
+			};
+			configuration.ExtendedOptions.IsDefaultJsonMediaTypeFormatted = true;
+			configuration.ExtendedOptions.IsDefaultXmlMediaTypeFormatted = true;
+			//include support for XSD
+			configuration.ExtendedOptions.IsXsdFormatted = true;
+			ServiceDiscoveryFactory.ScanAndRegisterServices(configuration, new System.Reflection.Assembly[] { System.Reflection.Assembly.GetExecutingAssembly() });
+		}
+    }
+}
