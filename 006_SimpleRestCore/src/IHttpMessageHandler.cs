@@ -6,7 +6,7 @@ namespace SimpleRest.Core
         /// Returns a callback that receives the response, rather than returning the response
         /// directly.
         /// </summary>
-        ExecuteResponseHandler Execute(IHttpRequestMessage request);
+        ExecuteResponseHandler Execute(MessageHandlerContext requestContext);
     }
 
     public delegate void ExecuteResponseHandler(IHttpResponseMessage response);

@@ -15,5 +15,9 @@ namespace SimpleRest.Core
         Stream Serialize(object obj);
 
         object DeSerialize(Stream item, Type type);
+
+        bool CanSerialize(Type type);
+
+        bool CanDeserialize(Type type);
     }
 }

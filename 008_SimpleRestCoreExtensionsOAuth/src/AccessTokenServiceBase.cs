@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using HttpStatusCode = System.Net.HttpStatusCode;
 using SimpleRest.Core.Extensions.Documentation;
 using SimpleRest.Core.Extensions.OAuth.Exceptions;
 

@@ -2,6 +2,7 @@ using System;
 using SimpleRest.Core.Extensions.Documentation;
 using SimpleRest.Core.Extensions.OAuth.Exceptions;
 using System.Net;
+using HttpStatusCode = System.Net.HttpStatusCode;
 namespace SimpleRest.Core.Extensions.OAuth
 {
   /// <summary>

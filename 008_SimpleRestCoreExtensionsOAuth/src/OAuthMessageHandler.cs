@@ -82,7 +82,7 @@ namespace SimpleRest.Core.Extensions.OAuth
           throw new UnAuthorizedException();
         }
 
-        service = authSvcRoute.Configuration.CreateServiceInstance(authSvcRoute.ServiceType, request.Request) as AuthorizationServiceBase;
+        service = authSvcRoute.Configuration.CreateServiceInstance(authSvcRoute.ServiceType) as AuthorizationServiceBase;
       }
       else
       {

@@ -4,6 +4,11 @@ using SimpleRest.Core.Extensions;
 using SimpleRest.Core;
 using SimpleRest.Core.Routing;
 using SimpleRest.Core.Extensions.Routes;
+using SimpleRest.Core.Extensions.OAuth;
+using SimpleRest.Core.Extensions.DragAndDrop;
+using SimpleRest.WebTest.Handlers;
+using System.IO;
+using System.Web.Hosting;
 
 namespace SimpleRest.WebTest
 {
@@ -30,16 +35,15 @@ namespace SimpleRest.WebTest
 
 		public override void Initialize(object obj, ApplicationExecutionEventArgs e)
 		{
-			ExtendedConfiguration configuration = ConfigurationFactory.CreateConfiguration(checkXmlRoot: true, 
-				isDefaultJsonMediaTypeFormatted: true, 
-				isDefaultXmlMediaTypeFormatted: true, 
-				isDescriptionEnabled: true, 
-				isXsdFormatted: true);
+			ExtendedConfiguration configuration = ConfigurationFactory.CreateConfiguration(isXsdDescriptionEnabled: true, 
+				isAutoServiceDescriptionEnabled: true);
+			configuration.MessageHandlers.Add(new MyTestMessageHandler());
 			configuration.ErrorHandler = (args) =>
 			{
 				//use exception logger/tracer...
 				args.ResponseMessage.Content = (object)args.Exception.ToString();        
 			};
+			configuration.ApplyOAuthWorkflow();
 			configuration.CreateServiceInstance = (service) =>
 			{
 				//use service factory/IOC...
@@ -50,6 +54,12 @@ namespace SimpleRest.WebTest
 			//include support for XSD
 			configuration.ExtendedOptions.IsXsdFormatted = true;
 			ServiceDiscoveryFactory.ScanAndRegisterServices(configuration, new System.Reflection.Assembly[] { System.Reflection.Assembly.GetExecutingAssembly() });
+
+			string serviceFolder = HostingEnvironment.MapPath("~/RegisteredServices");
+			// Make sure the folder exists before the watch is enabled on it.
+			if (!Directory.Exists(serviceFolder))
+				Directory.CreateDirectory(serviceFolder);
+			FileSystemWatcherUtility.EnableServiceWatch(serviceFolder);
 		}
     }
 }

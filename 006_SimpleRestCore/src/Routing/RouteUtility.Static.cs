@@ -379,7 +379,8 @@ namespace SimpleRest.Core.Routing
 
         public static void AddRoute(RouteCollection collection, ServiceRoute route)
         {
-            if (IsRouteRegistered(route.RouteUri.TrimEnd(new char[] { '/', '\\' })))
+            // Several service classes may share one root, but a class is registered once.
+            if (GetRegisteredServices().Any(d => d.ServiceType == route.ServiceType))
                 throw new RouteExistsException("Service has already been registered.");
 
             // The duplicate check runs before the route is added. The event is raised last, so

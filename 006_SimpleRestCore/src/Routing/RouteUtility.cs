@@ -103,6 +103,12 @@ namespace SimpleRest.Core.Routing
             }
         }
 
+        /// <summary>
+        /// Raised once an [HttpBody] parameter has been read from the request, before the
+        /// operation runs. Starts with an empty handler so it can be raised without a null check.
+        /// </summary>
+        public static event HttpRequestBodyResolvedEventHandler HttpRequestBodyResolved = delegate { };
+
         #endregion
 
         #region Fields
@@ -146,6 +152,22 @@ namespace SimpleRest.Core.Routing
             set { m_typeToInstancesMap = value; }
         }
 
+        private static readonly RouteCollection OwnRoutes = new RouteCollection();
+
+        /// <summary>
+        /// When true (the default) routes are registered with ASP.NET's RouteTable; otherwise they
+        /// are kept in this utility's own collection and dispatched through GetRouteData.
+        /// </summary>
+        public static bool IsNativeRouteRegistrationEnabled { get; set; } = true;
+
+        /// <summary>
+        /// The collection that services are registered into.
+        /// </summary>
+        public static RouteCollection Routes
+        {
+            get { return IsNativeRouteRegistrationEnabled ? RouteTable.Routes : OwnRoutes; }
+        }
+
         #endregion
 
         #region Methods
@@ -178,6 +200,75 @@ namespace SimpleRest.Core.Routing
         public static List<OperationRoute> GetRegisteredOperations()
         {
             return RegisteredOperations; 
+        }
+
+        /// <summary>
+        /// Every registered service route at the root of the given service type, that type's own
+        /// included.
+        /// </summary>
+        public static List<ServiceRoute> GetRegisteredServiceRoutes(Type serviceType)
+        {
+            var root = GetRoutePrefix(serviceType);
+            return RegisteredServices.Where(d => d.RouteUri == root).ToList();
+        }
+
+        /// <summary>
+        /// Matches an application-relative url (no leading slash, no query) against Routes.
+        /// Returns null when no route matches.
+        /// </summary>
+        public static RouteData GetRouteData(string url, string httpMethod)
+        {
+            return Routes.GetRouteData(new UrlHttpContext(url, httpMethod));
+        }
+
+        internal static void raiseHttpRequestBodyResolved(Type service, Operation operation, object body)
+        {
+            HttpRequestBodyResolved(service, operation, body);
+        }
+
+        /// <summary>
+        /// Carries only what route matching reads: the path and the verb.
+        /// </summary>
+        private class UrlHttpContext : HttpContextBase
+        {
+            private readonly HttpRequestBase _request;
+
+            public UrlHttpContext(string url, string httpMethod)
+            {
+                _request = new UrlHttpRequest(url, httpMethod);
+            }
+
+            public override HttpRequestBase Request
+            {
+                get { return _request; }
+            }
+        }
+
+        private class UrlHttpRequest : HttpRequestBase
+        {
+            private readonly string _url;
+            private readonly string _httpMethod;
+
+            public UrlHttpRequest(string url, string httpMethod)
+            {
+                _url = url;
+                _httpMethod = httpMethod;
+            }
+
+            public override string AppRelativeCurrentExecutionFilePath
+            {
+                get { return "~/" + _url; }
+            }
+
+            public override string PathInfo
+            {
+                get { return ""; }
+            }
+
+            public override string HttpMethod
+            {
+                get { return _httpMethod; }
+            }
         }
 
         #endregion

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using SimpleRest.Core.Routing.Messages;
 
-namespace SimpleRest.Core.Routing
+namespace SimpleRest.Core
 {
     public abstract class ServiceBase
     {

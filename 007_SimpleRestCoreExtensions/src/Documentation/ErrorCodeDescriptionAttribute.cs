@@ -14,14 +14,14 @@ namespace SimpleRest.Core.Extensions.Documentation
         private int _statusCode;
         private string _description;
 
-        public ErrorCodeDescriptionAttribute(string errorCode, HttpStatusCode statusCode)
+        public ErrorCodeDescriptionAttribute(string errorCode, System.Net.HttpStatusCode statusCode)
         {
             ErrorCode = errorCode;
             // Stored as int, so HttpStatusCode.NotFound becomes 404.
             StatusCode = (int)statusCode;
         }
 
-        public ErrorCodeDescriptionAttribute(string errorCode, HttpStatusCode statusCode, string description) :
+        public ErrorCodeDescriptionAttribute(string errorCode, System.Net.HttpStatusCode statusCode, string description) :
             this(errorCode, statusCode)
         {
             Description = description;

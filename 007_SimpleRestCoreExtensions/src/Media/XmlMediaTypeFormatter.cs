@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 
 using SimpleRest.Core.Extensions.Documentation;
 using SimpleRest.Serialization;
+using XmlSerializer = System.Xml.Serialization.XmlSerializer;
 
 namespace SimpleRest.Core.Extensions.Media
 {

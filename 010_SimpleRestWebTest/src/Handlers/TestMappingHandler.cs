@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Web;
 using SimpleRest;
-using SimpleRest.Core.Routing.Messages;
+using SimpleRest.Core;
 using SimpleRest.Core.Extensions;
 using SimpleRest.Core.Routing;
 

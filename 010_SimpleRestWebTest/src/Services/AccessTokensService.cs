@@ -5,6 +5,7 @@ using SimpleRest.Core.Extensions.OAuth.Exceptions;
 
 namespace SimpleRest.WebTest.Services
 {
+    [SimpleRest.Core.Service("accesstokens")]
     public class AccessTokensService : AccessTokenServiceBase<SpecialAccesstoken>
     {
 

@@ -7,6 +7,7 @@ using SimpleRest.Core;
 
 namespace SimpleRest.WebTest.Services
 {
+    [Service("authorization")]
     public class AuthorizationService : AuthorizationServiceBase
     {
         /// <summary>

@@ -7,6 +7,7 @@ using SimpleRest.WebTest.Handlers;
 using SimpleRest.Core.Extensions.OAuth;
 using SimpleRest.Core.Extensions.Documentation;
 using System.Net;
+using HttpStatusCode = System.Net.HttpStatusCode;
 
 namespace SimpleRest.WebTest.Services
 {

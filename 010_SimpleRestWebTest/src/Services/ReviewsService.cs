@@ -4,6 +4,7 @@ using SimpleRest.Core;
 using SimpleRest.WebTest.Entities;
 using SimpleRest.Core.Extensions.Documentation;
 using System.Net;
+using HttpStatusCode = System.Net.HttpStatusCode;
 
 namespace SimpleRest.WebTest.Services
 {

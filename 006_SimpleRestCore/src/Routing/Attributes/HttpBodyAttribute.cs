@@ -1,6 +1,6 @@
 using System;
 
-namespace SimpleRest.Core.Routing.Attributes
+namespace SimpleRest.Core
 {
     /// <summary>
     /// When added to a method parameter, its value will be deserialized from the request body.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Net;
 
-namespace SimpleRest.Core.Routing.Messages
+namespace SimpleRest.Core
 {
     public class HttpResponseMessage : IHttpResponseMessage
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace DortaVel.SimpleRest.Core.Routing {
+namespace SimpleRest.Core {
     public class OperationParameter {
         /// <summary>
         /// Every value is fixed here, and private setters keep it unchanged afterwards.

@@ -1,6 +1,6 @@
 using System;
 
-namespace DortaVel.SimpleRest.Core {
+namespace SimpleRest.Core {
     [AttributeUsage(AttributeTargets.Method)]
     public class WebGetAttribute : Attribute, IWebInvokeAttribute {
         /// <summary>

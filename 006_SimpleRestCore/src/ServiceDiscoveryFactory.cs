@@ -1,10 +1,10 @@
-using DortaVel.SimpleRest.Core.Routing;
+using SimpleRest.Core.Routing;
 using System;
 using System.Linq;
 using System.Reflection;
 using System.Web.Routing;
 
-namespace DortaVel.SimpleRest.Core.Discovery
+namespace SimpleRest.Core
 {
 	public static class ServiceDiscoveryFactory
 	{
@@ -73,10 +73,10 @@ namespace DortaVel.SimpleRest.Core.Discovery
 			var route = new ServiceRoute(type, configuration);
 			// The route is added before listeners are told, so a handler that throws leaves the
 			// route registered.
-			RouteTable.Routes.Add(route);
+			RouteUtility.Routes.Add(route);
 
 			//this hook is basically here to generate metadata about services that are being registered at runtime.
-			ServiceRegistered(new Discovery.ServiceRegisteredEventArgs(attr.ServiceRoot, attr.GetVersionServiceRoot(),attr.Version,route,type));
+			ServiceRegistered(new ServiceRegisteredEventArgs(attr.ServiceRoot, attr.GetVersionServiceRoot(),attr.Version,route,type));
 			return route;
 	
 		}
@@ -109,5 +109,4 @@ namespace DortaVel.SimpleRest.Core.Discovery
 				}
 		}
 	}
-	public delegate void ServiceRegisteredEventHandler(ServiceRegisteredEventArgs e);
 }

@@ -1,4 +1,4 @@
-namespace DortaVel.SimpleRest.Core.Routing {
+namespace SimpleRest.Core.Routing {
   using System.Reflection;
   using System;
   using System.Web.Routing;
@@ -16,7 +16,7 @@ namespace DortaVel.SimpleRest.Core.Routing {
     internal Route _route;
     public OperationRoute(MethodInfo targetMethod, Configuration configuration) {
       if(targetMethod == null) throw new Exception("Unable to register service operation for null service type.");
-      ServiceType = targetMethod.DeclaringType;
+      ServiceType = targetMethod.ReflectedType;
       RouteUri = RouteUtility.GetRoutePrefix(ServiceType, targetMethod);
       Configuration = configuration;
       HttpMethod = RouteUtility.GetHttpMethod(targetMethod);
@@ -30,7 +30,7 @@ namespace DortaVel.SimpleRest.Core.Routing {
     internal Route Route {
       get {
         if(_route == null) {
-          var prefix = RouteUtility.GetRoutePrefix(TargetMethod.DeclaringType, TargetMethod);
+          var prefix = RouteUtility.GetRoutePrefix(ServiceType, TargetMethod);
           _route = new Route(
             prefix,
             new Handlers.RouteHandler(prefix)

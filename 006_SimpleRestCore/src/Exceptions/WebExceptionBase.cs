@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 
-namespace DortaVel.SimpleRest.Core.Exceptions {
+namespace SimpleRest.Core.Exceptions {
     /// <summary>
     /// Being abstract, every concrete web error must supply its own status and error code.
     /// </summary>

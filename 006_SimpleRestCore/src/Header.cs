@@ -1,4 +1,4 @@
-namespace DortaVel.SimpleRest.Core {
+namespace SimpleRest.Core {
     public class Header {
         /// <summary>
         /// Key and Value both stay null until set, for example by an object initializer.

@@ -1,10 +1,10 @@
-using DortaVel.SimpleRest.Core.Routing;
+using SimpleRest.Core.Routing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace DortaVel.SimpleRest.Core.Discovery
+namespace SimpleRest.Core
 {
 	public class ApplicationExecutionEventArgs:EventArgs
 	{
@@ -20,14 +20,14 @@ namespace DortaVel.SimpleRest.Core.Discovery
 		/// <summary>
 		/// Gets or sets the configuration to use for routing the service.
 		/// </summary>
-		public Configuration Configuration
+		public Configuration ScanAndRegisterConfiguration
 		{
 			get 
 			{
 				// Assigning null is allowed; the next read replaces it with a new default
 				// configuration.
 				if (_configuration == null)
-					_configuration = new Routing.Configuration();
+					_configuration = new Configuration();
 				return _configuration; 
 			}
 			set { _configuration = value; }
@@ -46,10 +46,10 @@ namespace DortaVel.SimpleRest.Core.Discovery
 		public bool IsHttpMethodOverrideHandlerEnabled { get; set; }
 
 		/// <summary>
-		/// Keyed by type, so registering the same type twice throws on Add and keeps one entry on
-		/// indexer set.
+		/// Services to register by type, each with its configuration. Keyed by type, so
+		/// registering the same type twice throws on Add and keeps one entry on indexer set.
 		/// </summary>
-		internal Dictionary<Type,Type> TypesToRegister = new Dictionary<Type,Type>();
+		internal Dictionary<Type,Configuration> ServicesToRegister = new Dictionary<Type,Configuration>();
 
 		public void ScanAndRegisterAssembilies(params Assembly[] assembilies)
 		{

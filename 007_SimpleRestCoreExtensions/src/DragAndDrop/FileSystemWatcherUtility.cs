@@ -4,11 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Reflection;
 
-using DortaVel.SimpleRest.Core.Discovery;
-using DortaVel.SimpleRest.Core.Extensions;
-using DortaVel.SimpleRest.Core.Routing;
-
-namespace DortaVel.SimpleRest.Core.Extensions.DragAndDrop
+namespace SimpleRest.Core.Extensions.DragAndDrop
 {
     /// <summary>
     /// Watches one folder for new service DLLs and registers their services while the process runs.
@@ -58,17 +54,17 @@ namespace DortaVel.SimpleRest.Core.Extensions.DragAndDrop
             // fires, so loading can fail, and an exception here is not caught. LoadFile locks the
             // file for the life of the AppDomain.
             Assembly newAssembly = Assembly.LoadFile(e.FullPath);
-            var list = HttpApplicationUtility.GetAllHttpApplications(new Assembly[] { newAssembly });
+            var list = RestBootstrapperUtility.GetAllRestBootstrappers(new Assembly[] { newAssembly });
             
             // An assembly holding HttpApplication types is initialized through those; otherwise
             // its services are registered with the default configuration.
             if (list.Count > 0)
             {
-                HttpApplicationUtility.InitializeAllHttpApplications(list.ToArray());
+                RestBootstrapperUtility.InitializeAllRestBootstrappers(list.ToArray());
             }
             else
             {
-                ServiceDiscoveryFactory.ScanAndRegisterServices(ConfigurationFactory.DefaultConfiguration, new Assembly[] { newAssembly });
+                ServiceDiscoveryFactory.ScanAndRegisterServices(ConfigurationFactory.CreateConfiguration(), new Assembly[] { newAssembly });
             }
         }
 

@@ -1,4 +1,4 @@
-namespace DortaVel.SimpleRest.Core.Routing.Handlers {
+namespace SimpleRest.Core.Routing.Handlers {
   using System.Web;
 
   /// <summary>

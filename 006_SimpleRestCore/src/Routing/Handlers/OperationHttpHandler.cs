@@ -1,5 +1,5 @@
-using DortaVel.SimpleRest.Core.Exceptions;
-namespace DortaVel.SimpleRest.Core.Routing.Handlers {
+using SimpleRest.Core.Exceptions;
+namespace SimpleRest.Core.Routing.Handlers {
   using System;
   using System.Linq;
 
@@ -10,7 +10,6 @@ namespace DortaVel.SimpleRest.Core.Routing.Handlers {
 
   using System.Reflection;
   using Core;
-  using Core.Routing.Messages;
 
   public class OperationHttpHandler : IHttpHandler {
     private readonly RequestContext RequestContext;
@@ -41,10 +40,11 @@ namespace DortaVel.SimpleRest.Core.Routing.Handlers {
       IHttpResponseMessage Response = new HttpResponseMessage();
       IMediaTypeFormatter ResponseMediaTypeFormatter = null;
       var Request = new HttpRequestMessage(RequestContext);
+      RouteUtility.raiseIncomingRequest(RequestContext, Request);
       try {
         // Formatter choice: the pipeline's pick first, then the first configured formatter; only
         // when neither exists does the error handler get the exception.
-        ResponseMediaTypeFormatter = OperationPipeline.GetResponseMediaTypeFormatter(Request, Configuration);
+        ResponseMediaTypeFormatter = Pipeline.GetResponseMediaTypeFormatter(Request, Configuration);
         if(ResponseMediaTypeFormatter == null) {
           if(Configuration.MediaTypeFormatters != null && Configuration.MediaTypeFormatters.Count() > 0) ResponseMediaTypeFormatter = Configuration.MediaTypeFormatters.FirstOrDefault();
           if(ResponseMediaTypeFormatter == null) throw new MediaTypeFormatterNotFoundException(false);
