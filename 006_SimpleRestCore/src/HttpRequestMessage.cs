@@ -16,7 +16,8 @@ namespace SimpleRest.Core
         {
             var request = requestContext.HttpContext.Request;
             Content = request.InputStream;
-            Uri = request.Url.ToString();
+            // The path and query as the client sent them, escapes kept.
+            Uri = request.Url.GetLeftPart(System.UriPartial.Authority) + request.RawUrl;
             Verb = request.HttpMethod;
             UserHostAddress = request.UserHostAddress;
 

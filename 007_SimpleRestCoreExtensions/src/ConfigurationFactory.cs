@@ -1,6 +1,7 @@
 using SimpleRest.Core.Extensions.Media;
 using SimpleRest.Core.Routing;
 using System.Linq;
+using System.Text.RegularExpressions;
 namespace SimpleRest.Core.Extensions
 {
     public static class ConfigurationFactory
@@ -25,7 +26,15 @@ namespace SimpleRest.Core.Extensions
                 var configuration = RouteUtility.GetRegisteredServices().FirstOrDefault(d => d.ServiceType.FullName == service.FullName).Configuration;
                 if (configuration != null && configuration is ExtendedConfiguration && (configuration as ExtendedConfiguration).IsDataAnnotationValidationEnabled)
                 {
-                    ValidationUtility.RecursiveValidation(body);
+                    try
+                    {
+                        ValidationUtility.RecursiveValidation(body);
+                    }
+                    catch (System.ComponentModel.DataAnnotations.ValidationException x)
+                    {
+                        // Reported to the caller as 412 with error code 1500.1.
+                        throw new Exceptions.DataAnnotationValidationException(x.Message, x);
+                    }
                 }
             }
         }
@@ -50,8 +59,8 @@ namespace SimpleRest.Core.Extensions
                 if ((operation.Configuration as ExtendedConfiguration).IsAutoXsdRoutingEnabled)
                 {
                     // Skips the schema route when one for this URI already exists, so operations
-                    // sharing a URI add it once. Example: "orders/" gives "orders.XSD".
-                    var uriRoute = RouteUtility.Routes.FirstOrDefault(d => d is System.Web.Routing.Route && (d as System.Web.Routing.Route).Url.Trim('/') == operation.RouteUri.TrimEnd('/') + ".XSD");
+                    // sharing a URI (or one of the same shape) add it once. Example: "orders/" gives "orders.XSD".
+                    var uriRoute = RouteUtility.Routes.FirstOrDefault(d => d is System.Web.Routing.Route && IsSameUrl((d as System.Web.Routing.Route).Url.Trim('/'), operation.RouteUri.TrimEnd('/') + ".XSD"));
                     if (uriRoute == null)
                     {
                         var xsdRoute = new Routes.XsdRoute(new Pipeline(operation.ServiceType), operation.Configuration, operation.RouteUri, route, operation.TargetMethod.ReturnType);
@@ -62,7 +71,7 @@ namespace SimpleRest.Core.Extensions
                 }
                 if ((operation.Configuration as ExtendedConfiguration).IsSampleResponseEnabled)
                 {
-                    var uriRoute = RouteUtility.Routes.FirstOrDefault(d => d is System.Web.Routing.Route && (d as System.Web.Routing.Route).Url.Trim('/') == operation.RouteUri.TrimEnd('/') + ".SAMPLE");
+                    var uriRoute = RouteUtility.Routes.FirstOrDefault(d => d is System.Web.Routing.Route && IsSameUrl((d as System.Web.Routing.Route).Url.Trim('/'), operation.RouteUri.TrimEnd('/') + ".SAMPLE"));
                     if (uriRoute == null)
                     {
                         var xsdRoute = new Routes.SampleResponseRoute(new Pipeline(operation.ServiceType), operation.Configuration, operation.RouteUri, route, operation.TargetMethod.ReturnType);
@@ -70,6 +79,15 @@ namespace SimpleRest.Core.Extensions
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Route URLs that differ only in their parameter names match the same requests, so
+        /// "orders/{id}.XSD" and "orders/{key}.XSD" count as one.
+        /// </summary>
+        private static bool IsSameUrl(string url, string otherUrl)
+        {
+            return Regex.Replace(url, "{[^}]*}", "{}") == Regex.Replace(otherUrl, "{[^}]*}", "{}");
         }
 
         /// <summary>

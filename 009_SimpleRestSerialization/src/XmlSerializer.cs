@@ -289,6 +289,14 @@ namespace SimpleRest.Serialization
         {
             var type = TypeCache.GetType(obj).Target;
 
+            // Properties written as XML attributes come back from the node's own attributes.
+            foreach (XmlAttribute attribute in inputNode.Attributes ?? (IEnumerable)new XmlAttribute[0])
+            {
+                var attributeProperty = TypeCache.GetTypeProperty(type, attribute.Name);
+                if (attributeProperty != null && TypeCache.IsPrimiviteType(attributeProperty.PropertyType, true))
+                    attributeProperty.SetValue(obj, Convert.ChangeType(attribute.Value, attributeProperty.PropertyType), null);
+            }
+
             foreach (var childNode in inputNode.ChildNodes)
             {
                 var node = childNode as XmlNode;

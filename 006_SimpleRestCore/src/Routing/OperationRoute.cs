@@ -25,7 +25,8 @@ namespace SimpleRest.Core.Routing {
 
     /// <summary>
     /// The Route is created on first access and kept, so it and its handler are built only once per
-    /// operation.
+    /// operation. It matches only the operation's HTTP method, so operations of other verbs whose
+    /// URLs have the same shape (products/{id}, products/{something}) keep their own routes.
     /// </summary>
     internal Route Route {
       get {
@@ -33,6 +34,8 @@ namespace SimpleRest.Core.Routing {
           var prefix = RouteUtility.GetRoutePrefix(ServiceType, TargetMethod);
           _route = new Route(
             prefix,
+            null,
+            new RouteValueDictionary { { "httpMethod", new HttpMethodConstraint(HttpMethod) } },
             new Handlers.RouteHandler(prefix)
           );
         }

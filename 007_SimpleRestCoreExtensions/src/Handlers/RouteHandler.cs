@@ -22,9 +22,9 @@ namespace SimpleRest.Core.Extensions.Handlers
                 var url = context.Request.Url.AbsolutePath;
                 if (url != "/")
                 {
-                    // Strips the application path so route URLs match. Every occurrence is
-                    // removed, not just the prefix.
-                    url = url.Replace(context.Request.ApplicationPath, "").Replace('\\', '/').Trim('/');
+                    // Strips the application path prefix so route URLs match; a site at the root
+                    // ("/") keeps its whole path.
+                    url = url.Substring(context.Request.ApplicationPath.TrimEnd('/').Length).Replace('\\', '/').Trim('/');
                 }
                 var routeData = RouteUtility.GetRouteData(url, context.Request.HttpMethod);
                 if(routeData != null)
