@@ -37,7 +37,10 @@ namespace SimpleRest.WebTest.Tests
         public void ServiceAssemblyCopiedIntoRegisteredServices_IsServed()
         {
             var example = Path.Combine(Site.Root, "examples", "DragAndDropExample", "bin", "Debug", "net48");
+            // The dependency first, given time to load: the service's dependency is resolved from
+            // the assemblies already loaded.
             File.Copy(Path.Combine(example, "TestDragAndDropServiceDependency.dll"), Path.Combine(Site.RegisteredServices, "TestDragAndDropServiceDependency.dll"));
+            Thread.Sleep(2000);
             File.Copy(Path.Combine(example, "DragAndDropExample.dll"), Path.Combine(Site.RegisteredServices, "DragAndDropExample.dll"));
 
             // Until the watcher has registered the service, no route answers and the body is empty.

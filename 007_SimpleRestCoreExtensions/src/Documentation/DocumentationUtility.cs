@@ -98,9 +98,9 @@ namespace SimpleRest.Core.Extensions.Documentation
                 }
                 string prevUriTemplate = "";
                 Resource resource = null;
-                // Sorting by template puts operations with the same path next to each other, so
-                // one Resource collects all of their verbs.
-                var operations = RouteUtility.GetOperations(valueType).OrderBy(d => d.UriTemplate.Trim('/')).ToList();
+                // Sorting by path (the template without its query string) puts operations with the
+                // same path next to each other, so one Resource collects all of their verbs.
+                var operations = RouteUtility.GetOperations(valueType).OrderBy(d => d.UriTemplate.Split('?')[0].Trim('/').ToLower()).ToList();
                 foreach (var operation in operations)
                 {
                     // Compares the path without its query string, case-insensitively. Example:
