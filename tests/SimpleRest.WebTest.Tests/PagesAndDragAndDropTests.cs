@@ -33,15 +33,26 @@ namespace SimpleRest.WebTest.Tests
             Assert.Contains("Returns a single product by specifying the id in the URI", chosen);
         }
 
+        /// <summary>
+        /// Copied beside the folder and moved in whole: the watcher loads a dll as soon as it is
+        /// created, so it must not appear half written.
+        /// </summary>
+        private void Drop(string dll)
+        {
+            var staging = Path.Combine(Path.GetDirectoryName(Site.RegisteredServices), Path.GetFileName(dll) + ".part");
+            File.Copy(dll, staging, true);
+            File.Move(staging, Path.Combine(Site.RegisteredServices, Path.GetFileName(dll)));
+        }
+
         [Fact]
         public void ServiceAssemblyCopiedIntoRegisteredServices_IsServed()
         {
             var example = Path.Combine(Site.Root, "examples", "DragAndDropExample", "bin", "Debug", "net48");
             // The dependency first, given time to load: the service's dependency is resolved from
             // the assemblies already loaded.
-            File.Copy(Path.Combine(example, "TestDragAndDropServiceDependency.dll"), Path.Combine(Site.RegisteredServices, "TestDragAndDropServiceDependency.dll"));
+            Drop(Path.Combine(example, "TestDragAndDropServiceDependency.dll"));
             Thread.Sleep(2000);
-            File.Copy(Path.Combine(example, "DragAndDropExample.dll"), Path.Combine(Site.RegisteredServices, "DragAndDropExample.dll"));
+            Drop(Path.Combine(example, "DragAndDropExample.dll"));
 
             // Until the watcher has registered the service, no route answers and the body is empty.
             var body = "";
