@@ -89,7 +89,8 @@ namespace SimpleRest.Core
         {
             var response = new HttpResponseMessage { StatusCode = HttpStatusCode.OK };
             var responseHandlers = new List<ExecuteResponseHandler>();
-            var operation = RouteUtility.GetOperations(ServiceType).First(d => d.TargetMethod == method);
+            var operations = RouteUtility.GetOperations(ServiceType);
+            var operation = operations.First(d => d.TargetMethod == method);
             ServiceBase service = null;
             try
             {
@@ -106,7 +107,7 @@ namespace SimpleRest.Core
                 if (service != null)
                 {
                     service._request = request;
-                    service._registeredOperations = RouteUtility.GetOperations(ServiceType);
+                    service._registeredOperations = operations;
                 }
 
                 ExecuteMessageHandlers(new MessageHandlerContext(request, ServiceType, operation), configuration, responseHandlers);
