@@ -5,6 +5,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Routing;
 using SimpleRest.Core.Exceptions;
+using SimpleRest.Core.Extensions.Media;
 using SimpleRest.Core.Routing;
 using SimpleRest.Core.Routing.Handlers;
 using Xunit;
@@ -35,6 +36,15 @@ namespace SimpleRest.Core.Tests
     public class SharedBService
     {
         [WebGet(UriTemplate = "b")] public string GetB() { return "B"; }
+    }
+
+    [Service("formaccept", 1)]
+    public class FormAcceptService
+    {
+        public static int Calls;
+        [WebGet(UriTemplate = "{id}")] public string Get(string id) { Calls++; return "note " + id; }
+        [WebDelete(UriTemplate = "{id}")] public void Delete(string id) { Calls++; }
+        [WebPut(UriTemplate = "{id}")] public OperationResponse Put(string id) { Calls++; return new OperationResponse(System.Net.HttpStatusCode.Accepted); }
     }
 
     public class FakeHttpContext : HttpContextBase
@@ -124,6 +134,30 @@ namespace SimpleRest.Core.Tests
             Assert.Null(RouteUtility.GetRouteData("v1/shared/c", "GET"));
 
             Assert.Throws<RouteExistsException>(() => ServiceDiscoveryFactory.RegisterService(typeof(SharedAService), configuration));
+        }
+
+        [Fact]
+        public void Operation_AskedForInAFormatThatCannotWriteItsReply_Answers415WithoutRunning()
+        {
+            var configuration = NewConfiguration();
+            configuration.MediaTypeFormatters.Add(new FormUrlEncodingMediaTypeFormatter());
+            ServiceDiscoveryFactory.RegisterService(typeof(FormAcceptService), configuration);
+            Func<string, int> send = verb =>
+            {
+                var routeData = RouteUtility.GetRouteData("v1/formaccept/0", verb);
+                var context = new FakeHttpContext("v1/formaccept/0", verb);
+                context.Request.Headers["Accept"] = "application/x-www-form-urlencoded";
+                var response = new HttpResponse(new StringWriter());
+                routeData.RouteHandler.GetHttpHandler(new RequestContext(context, routeData)).ProcessRequest(new HttpContext(new HttpRequest("", "http://localhost/v1/formaccept/0", ""), response));
+                return response.StatusCode;
+            };
+
+            Assert.Equal(415, send("GET"));
+            Assert.Equal(0, FormAcceptService.Calls);
+            // With no reply declared, the operation runs as before.
+            Assert.Equal(200, send("DELETE"));
+            Assert.Equal(202, send("PUT"));
+            Assert.Equal(2, FormAcceptService.Calls);
         }
     }
 }

@@ -49,11 +49,18 @@ namespace SimpleRest.Core.Routing.Handlers {
           if(Configuration.MediaTypeFormatters != null && Configuration.MediaTypeFormatters.Count() > 0) ResponseMediaTypeFormatter = Configuration.MediaTypeFormatters.FirstOrDefault();
           if(ResponseMediaTypeFormatter == null) throw new MediaTypeFormatterNotFoundException(false);
         }
+        // A formatter that cannot write the operation's declared reply (the form formatter) answers
+        // 415; void and a plain OperationResponse declare none.
+        var replyType = TargetMethod.ReturnType;
+        if(replyType != typeof(void) && replyType != typeof(OperationResponse) && !ResponseMediaTypeFormatter.CanSerialize(replyType)) {
+          ResponseMediaTypeFormatter = null;
+          Response.StatusCode = System.Net.HttpStatusCode.UnsupportedMediaType;
+        }
       } catch(Exception exception) {
         Configuration.ErrorHandler(new ErrorHandlerEventArgs(exception, ServiceType, Request, Response));
       }
-      // The operation runs only when a formatter was found, so it is never executed when the reply
-      // cannot be serialised.
+      // The operation runs only when a formatter that can write its reply was found, so it is never
+      // executed when the reply cannot be serialised.
       if(ResponseMediaTypeFormatter != null) {
         var routeInfo = new RouteInformation(AssociatedRoute.Route.Url);
         routeInfo.RouteData = RequestContext.RouteData.Values;
