@@ -46,8 +46,7 @@ namespace SimpleRest.Core.Extensions.OAuth
 
       if (string.IsNullOrEmpty(responseType) || string.IsNullOrEmpty(clientId) || Request.Uri.ToLower().Contains(redirectUri.Replace("http://", "").Replace("https://", "").ToLower()))
       {
-        errorCode = "access_denied";
-        errorDescription = new AccessDeniedException().Message;
+        throw new AccessDeniedException();
       }
       else
       {
@@ -60,7 +59,7 @@ namespace SimpleRest.Core.Extensions.OAuth
           var redirectTo = (redirectUri.TrimEnd(new[] {'/', '\\'})) + string.Format("?code={0}", authorizationCode);
 
           if (!string.IsNullOrEmpty(state))
-            redirectTo += string.Format("&state={0}", state);
+            redirectTo += string.Format("&state={0}", Uri.EscapeDataString(state));
 
           return OperationResponse.Redirect(redirectTo);
         }
@@ -124,10 +123,10 @@ namespace SimpleRest.Core.Extensions.OAuth
           errorDescription = new ServerErrorException().Message;
         }
       }
-      var redirectToFail = (redirectUri.TrimEnd(new[] {'/', '\\'})) + string.Format("?error={0}&error_description={1}", errorCode, errorDescription);
+      var redirectToFail = (redirectUri.TrimEnd(new[] {'/', '\\'})) + string.Format("?error={0}&error_description={1}", errorCode, Uri.EscapeDataString(errorDescription));
       
       if (!string.IsNullOrEmpty(errorUri))
-        redirectToFail += string.Format("&error_uri={0}", errorUri);
+        redirectToFail += string.Format("&error_uri={0}", Uri.EscapeDataString(errorUri));
 
       return OperationResponse.Redirect(redirectToFail);
     }

@@ -16,6 +16,8 @@ namespace SimpleRest.Core.Extensions.OAuth.Tests
     public override AccessToken CreateAccessToken(string authorizationCode, string redirectUri, string clientId)
     {
       Ran = "code " + authorizationCode + " " + redirectUri + " " + clientId;
+      if (authorizationCode == "expired")
+        throw new InvalidGrantException();
       return new AccessToken { access_token = "from-code" };
     }
 
@@ -114,6 +116,11 @@ namespace SimpleRest.Core.Extensions.OAuth.Tests
       Assert.Equal("from-password", Assert.IsType<AccessToken>(issued.Content).access_token);
       Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
       Assert.Equal("unsupported_grant_type", Http.ErrorOf(refused));
+
+      var expired = Http.Run(typeof(RecordingTokenService), "CreateToken", configuration,
+        new TestRequest("http://localhost/oauth-tokens").WithJson("{\"grant_type\":\"authorization_code\",\"code\":\"expired\"}"));
+      Assert.Equal(HttpStatusCode.BadRequest, expired.StatusCode);
+      Assert.Equal("invalid_grant", Http.ErrorOf(expired));
     }
 
     [Fact]
@@ -161,10 +168,17 @@ namespace SimpleRest.Core.Extensions.OAuth.Tests
       Assert.Equal("server_error", serverError["error"]);
       Assert.Equal(new ServerErrorException().Message, serverError["error_description"]);
       Assert.Null(serverError["error_uri"]);
+    }
 
+    [Fact]
+    public void Authorize_WithoutClientId_AnswersWithoutRedirecting()
+    {
       var service = new CodeIssuingService();
-      var denied = HttpUtility.ParseQueryString(new Uri(Location(Authorize(service, "response_type=code&" + Callback))).Query);
-      Assert.Equal("access_denied", denied["error"]);
+
+      var denied = Authorize(service, "response_type=code&" + Callback);
+
+      Assert.Equal(HttpStatusCode.Unauthorized, denied.StatusCode);
+      Assert.Empty(denied.ResponseHeaders);
       Assert.Null(service.Seen);
     }
   }

@@ -17,12 +17,12 @@ namespace SimpleRest.Core.Extensions.OAuth.Exceptions
 
     public override string ErrorCode
     {
-      get { return "invalid_grant_type"; }
+      get { return "invalid_grant"; }
     }
 
     public string OAuthMessage
     {
-      get { return "invalid_grant_type"; }
+      get { return "invalid_grant"; }
     }
   }
 }
