@@ -56,7 +56,7 @@ namespace SimpleRest.Core.Extensions.OAuth
 
           //https://tools.ietf.org/html/rfc6749#section-4.1.2
 
-          var redirectTo = (redirectUri.TrimEnd(new[] {'/', '\\'})) + string.Format("?code={0}", authorizationCode);
+          var redirectTo = (redirectUri.TrimEnd(new[] {'/', '\\'})) + (redirectUri.Contains("?") ? "&" : "?") + string.Format("code={0}", authorizationCode);
 
           if (!string.IsNullOrEmpty(state))
             redirectTo += string.Format("&state={0}", Uri.EscapeDataString(state));
@@ -123,7 +123,7 @@ namespace SimpleRest.Core.Extensions.OAuth
           errorDescription = new ServerErrorException().Message;
         }
       }
-      var redirectToFail = (redirectUri.TrimEnd(new[] {'/', '\\'})) + string.Format("?error={0}&error_description={1}", errorCode, Uri.EscapeDataString(errorDescription));
+      var redirectToFail = (redirectUri.TrimEnd(new[] {'/', '\\'})) + (redirectUri.Contains("?") ? "&" : "?") + string.Format("error={0}&error_description={1}", errorCode, Uri.EscapeDataString(errorDescription));
       
       if (!string.IsNullOrEmpty(errorUri))
         redirectToFail += string.Format("&error_uri={0}", Uri.EscapeDataString(errorUri));

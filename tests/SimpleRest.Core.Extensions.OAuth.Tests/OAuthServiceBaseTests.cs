@@ -138,6 +138,7 @@ namespace SimpleRest.Core.Extensions.OAuth.Tests
       Assert.Equal("xyz", service.Seen.State);
 
       Assert.Equal("http://client.example/cb?code=C0DE", Location(Authorize(new CodeIssuingService(), "response_type=code&client_id=app1&" + Callback)));
+      Assert.Equal("http://client.example/cb?app=1&code=C0DE", Location(Authorize(new CodeIssuingService(), "response_type=code&client_id=app1&redirect_uri=http%3A%2F%2Fclient.example%2Fcb%3Fapp%3D1")));
     }
 
     [Fact]
