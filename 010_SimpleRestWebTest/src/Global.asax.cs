@@ -41,7 +41,8 @@ namespace SimpleRest.WebTest
 			configuration.ErrorHandler = (args) =>
 			{
 				//use exception logger/tracer...
-				args.ResponseMessage.Content = (object)args.Exception.ToString();        
+				//clients get the message of a web error (status and error code) only, never a stack trace
+				args.ResponseMessage.Content = args.Exception is SimpleRest.Core.Exceptions.WebExceptionBase ? (object)args.Exception.Message : "An internal error occurred.";
 			};
 			configuration.ApplyOAuthWorkflow();
 			configuration.CreateServiceInstance = (service) =>

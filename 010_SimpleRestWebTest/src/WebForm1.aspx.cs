@@ -15,6 +15,7 @@ namespace SimpleRest.WebTest
 	public partial class Default : System.Web.UI.Page
 	{
 		static Dictionary<string, Options> Options = null;
+		static readonly object OptionsLock = new object();
 		protected void Page_Load(object sender, EventArgs e)
 		{
 			try
@@ -50,17 +51,20 @@ namespace SimpleRest.WebTest
 						{
 							var desRoute = desc as DescriptionRoute;
 							var optsNode = new System.Web.UI.WebControls.TreeNode("OPTIONS " + desRoute.Url);
-							if (Options == null)
-								Options = new Dictionary<string, Options>();
-							try
+							lock (OptionsLock)
 							{
-								if (!Options.ContainsKey(desRoute.Url))
-									Options.Add(desRoute.Url, GetOptions(GetCompleteUrl(uriStr, desRoute.Url)));
-							}
-							catch (Exception ex1)
-							{
-								optsNode.Text += " <i><font color='red'>Discovery Error</font></i>";
-								optsNode.ToolTip = ex1.Message;
+								if (Options == null)
+									Options = new Dictionary<string, Options>();
+								try
+								{
+									if (!Options.ContainsKey(desRoute.Url))
+										Options.Add(desRoute.Url, GetOptions(GetCompleteUrl(uriStr, desRoute.Url)));
+								}
+								catch (Exception ex1)
+								{
+									optsNode.Text += " <i><font color='red'>Discovery Error</font></i>";
+									optsNode.ToolTip = ex1.Message;
+								}
 							}
 							service.ChildNodes.Add(optsNode);
 						}
@@ -131,10 +135,10 @@ namespace SimpleRest.WebTest
 			if (!string.IsNullOrEmpty(resource))
 			{
 				string thisResource = resource.TrimStart('/');
-				if (Options.ContainsKey(thisResource))
+				if (Options != null && Options.ContainsKey(thisResource))
 				{
 					var options = Options[thisResource];
-					var resources = options.Resources.Select((d) => { return d.BaseUri; }).ToList();
+					var resources = options?.Resources?.Select((d) => { return d.BaseUri; }).ToList();
 					if (options != null)
 					{
 						ServiceNameLabel.Text = HttpUtility.HtmlEncode(resource);
@@ -231,13 +235,20 @@ namespace SimpleRest.WebTest
 			//Get Response
 			Stream stream = null;
 			var response = request.GetResponse() as HttpWebResponse;
-			stream = response.GetResponseStream();
+			string responseStr;
+			try
+			{
+				stream = response.GetResponseStream();
 
-			StreamReader sr = new StreamReader(stream);
-			var responseStr = sr.ReadToEnd();
-			sr.Close();
-			stream.Close();
-			response.Close();
+				StreamReader sr = new StreamReader(stream);
+				responseStr = sr.ReadToEnd();
+				sr.Close();
+				stream.Close();
+			}
+			finally
+			{
+				response.Close();
+			}
 
 			return DeSerialize<Options>(responseStr, uri);
 		}

@@ -41,6 +41,7 @@ namespace SimpleRest.WebTest.Tests
             var missing = Site.Send(HttpMethod.Get, "/products/999");
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
             Assert.Contains("100.121", missing.Content.ReadAsStringAsync().Result);
+            Assert.DoesNotContain(" at ", missing.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]

@@ -17,6 +17,6 @@ namespace SimpleRest.WebTest.Entities
 				this.Add(item);
 			}
 		}
-		public int Count { get; set; }
+		public new int Count { get { return base.Count; } }
 	}
 }

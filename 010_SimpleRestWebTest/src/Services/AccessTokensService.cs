@@ -34,8 +34,9 @@ namespace SimpleRest.WebTest.Services
                 };
 
                 // Keyed by the token object itself, so lookups by string must scan the entries, as
-                // AuthorizationService does.
-                AccessTokens.Add(token, expireDt);
+                // AuthorizationService does, under the same lock on the dictionary.
+                lock (AccessTokens)
+                    AccessTokens.Add(token, expireDt);
 
                 return token;
             }

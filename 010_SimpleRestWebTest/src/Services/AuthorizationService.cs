@@ -21,19 +21,21 @@ namespace SimpleRest.WebTest.Services
 
             try
             {
-                // An unknown value gives the default pair, whose DateTime.MinValue expiry fails
-                // the check below; removing its null key then throws and the catch returns false.
-                var token = AccessTokensService.AccessTokens.FirstOrDefault(d => d.Key.access_token == bearerToken.Value);
-
-                //Remove access tokens that have expired.
-                if (token.Value <= DateTime.Now)
+                lock (AccessTokensService.AccessTokens)
                 {
-                    // Expired tokens are removed on first use, so the store shrinks only when
-                    // clients present stale tokens.
-                    AccessTokensService.AccessTokens.Remove(token.Key);
-                    return false;
-                }
+                    // An unknown value gives the default pair, whose DateTime.MinValue expiry fails
+                    // the check below; removing its null key then throws and the catch returns false.
+                    var token = AccessTokensService.AccessTokens.FirstOrDefault(d => d.Key.access_token == bearerToken.Value);
 
+                    //Remove access tokens that have expired.
+                    if (token.Value <= DateTime.Now)
+                    {
+                        // Expired tokens are removed on first use, so the store shrinks only when
+                        // clients present stale tokens.
+                        AccessTokensService.AccessTokens.Remove(token.Key);
+                        return false;
+                    }
+                }
             }
             catch
             {

@@ -80,24 +80,26 @@ namespace SimpleRest.WebTest.Services
                 var items = new List<Product>();
 
                 // Page is zero based: page 1 with pageCount 3 starts at index 3 and returns items
-                // 3 to 5.
-                var startIndex = (page.Value*pageCount.Value);
+                // 3 to 5. Computed as a long, so a large page never wraps to a negative index.
+                var startIndex = ((long)page.Value*pageCount.Value);
 
-                for (var x = startIndex; x < (startIndex+pageCount.Value); x++)
-                {
-                    // Stops at the end of the list, so a page past the last item returns an empty
-                    // collection rather than failing.
-                    if (Items.Count > x)
-                        items.Add(Items[x]);
-                    else
-                        break;
-                }
+                lock (Items)
+                    for (var x = startIndex; x < (startIndex+pageCount.Value); x++)
+                    {
+                        // Stops at the end of the list, so a page past the last item returns an empty
+                        // collection rather than failing.
+                        if (Items.Count > x)
+                            items.Add(Items[(int)x]);
+                        else
+                            break;
+                    }
 
                 return new OperationResponse<ProductCollection>(new ProductCollection(items));
 
             }
 
-            return new OperationResponse<ProductCollection>(new ProductCollection(Items));
+            lock (Items)
+                return new OperationResponse<ProductCollection>(new ProductCollection(Items));
         }
 
 
@@ -110,7 +112,9 @@ namespace SimpleRest.WebTest.Services
         [StatusCodeDescription(ErrorCode="100.121", StatusCode=HttpStatusCode.NotFound)]
         public Product Get(string id)
         {
-            var product = Items.FirstOrDefault(d => d.Id == id);
+            Product product;
+            lock (Items)
+                product = Items.FirstOrDefault(d => d.Id == id);
 
             // Reports a missing product as a WebException carrying error code 100.121, which
             // matches the documented NotFound entry above.
@@ -130,7 +134,9 @@ namespace SimpleRest.WebTest.Services
         [StatusCodeDescription(StatusCode=HttpStatusCode.NotFound, Description="Status code returned when the product resource for the associated URI was not found.")]
         public OperationResponse<Price> GetPrice(string id)
         {
-            var product = Items.FirstOrDefault(d => d.Id == id);
+            Product product;
+            lock (Items)
+                product = Items.FirstOrDefault(d => d.Id == id);
 
             // Both a missing product and a product with no price give the same NotFound, so
             // callers cannot tell them apart.
@@ -153,7 +159,9 @@ namespace SimpleRest.WebTest.Services
         [GeneralDescription("Returns the content sub-resource for the associated product resource specified by the URI.")]
         public OperationResponse<Entities.Content> GetContent(string id)
         {
-            var product = Items.FirstOrDefault(d => d.Id == id);
+            Product product;
+            lock (Items)
+                product = Items.FirstOrDefault(d => d.Id == id);
 
             // As with price, a missing product and missing content both give NotFound.
             if (product == null)
@@ -176,13 +184,16 @@ namespace SimpleRest.WebTest.Services
         [ParameterDescription("id", typeof(string), false, "The id associated to the product resource in which you wish to return.")]
         public OperationResponse Delete(string id)
         {
-            var match = Items.FirstOrDefault(d => d.Id == id);
+            lock (Items)
+            {
+                var match = Items.FirstOrDefault(d => d.Id == id);
 
-            if (match == null)
-                return new OperationResponse(System.Net.HttpStatusCode.NotFound);
+                if (match == null)
+                    return new OperationResponse(System.Net.HttpStatusCode.NotFound);
 
-            // Removes from the shared static list, so the item vanishes for all later requests.
-            Items.Remove(match);
+                // Removes from the shared static list, so the item vanishes for all later requests.
+                Items.Remove(match);
+            }
 
             return new OperationResponse(System.Net.HttpStatusCode.OK);
         }
@@ -200,7 +211,8 @@ namespace SimpleRest.WebTest.Services
             // Any id sent by the client is overwritten with a fresh GUID.
             item.Id = System.Guid.NewGuid().ToString();
 
-            Items.Add(item);
+            lock (Items)
+                Items.Add(item);
 
             return new OperationResponse<string>(item.Id, HttpStatusCode.Created);
         }

@@ -55,9 +55,10 @@ namespace SimpleRest.WebTest.Services
         public OperationResponse<List<Review>> GetAll(string entityId, int min, int max, string userId, string sort, System.DateTime startDt, System.DateTime endDt)
         {
 
-            // The filter and range parameters are accepted but not applied; the full list is
-            // always returned.
-            return new OperationResponse<List<Review>>(ReviewsService.Items);
+            // The filter and range parameters are accepted but not applied; a copy of the full list
+            // is always returned.
+            lock (ReviewsService.Items)
+                return new OperationResponse<List<Review>>(new List<Review>(ReviewsService.Items));
         }
 
 
@@ -66,11 +67,12 @@ namespace SimpleRest.WebTest.Services
         [ParameterDescription("id", typeof(string), false, Description="The review resource id in which you wish to return.")]
         [WebGet(UriTemplate="{id}")]
         [GeneralDescription("Return a review resource associated to the id indicated in the URI")]
-        public OperationResponse<Review> Get(int id)
+        public OperationResponse<Review> Get(string id)
         {
-            // The int id is converted to text for the match, so only ids written as plain integers
-            // can be found; GUID ids from Create cannot be fetched here.
-            var review = ReviewsService.Items.FirstOrDefault(d => d.Id == id.ToString());
+            // Ids are text, as Delete and Update take them, so GUID ids from Create are found too.
+            Review review;
+            lock (ReviewsService.Items)
+                review = ReviewsService.Items.FirstOrDefault(d => d.Id == id);
 
             if (review == null)
                 return new OperationResponse<Review>(HttpStatusCode.NotFound);
@@ -83,12 +85,13 @@ namespace SimpleRest.WebTest.Services
         [StatusCodeDescription(StatusCode = HttpStatusCode.Created, Description="Resource was created successfully and you should expect an id in the response body.")]
         public OperationResponse<string> Create([HttpBody] Review review)
         {
-            // Any client-sent id is replaced with a new GUID, which Delete and Update can match
+            // Any client-sent id is replaced with a new GUID, which Get, Delete and Update can match
             // because they take string ids.
             review.Id = System.Guid.NewGuid().ToString();
             //Create fake id
 
-            ReviewsService.Items.Add(review);
+            lock (ReviewsService.Items)
+                ReviewsService.Items.Add(review);
 
             return new OperationResponse<string>(review.Id, HttpStatusCode.Created);
         }
@@ -100,12 +103,15 @@ namespace SimpleRest.WebTest.Services
         [StatusCodeDescription(StatusCode = HttpStatusCode.OK, Description="Successfuly deleted.")]
         public OperationResponse Delete(string id)
         {
-            var item = ReviewsService.Items.FirstOrDefault(d => d.Id == id);
+            lock (ReviewsService.Items)
+            {
+                var item = ReviewsService.Items.FirstOrDefault(d => d.Id == id);
 
-            if (item == null)
-                return new OperationResponse(HttpStatusCode.NotFound);
+                if (item == null)
+                    return new OperationResponse(HttpStatusCode.NotFound);
 
-            ReviewsService.Items.Remove(item);
+                ReviewsService.Items.Remove(item);
+            }
 
             return new OperationResponse(HttpStatusCode.OK);
         }
@@ -118,18 +124,21 @@ namespace SimpleRest.WebTest.Services
         [GeneralDescription("Update review associated to id specified in the URI.")]
         public OperationResponse Update([HttpBody] Review review, string id)
         {
-            var item = ReviewsService.Items.FirstOrDefault(d => d.Id == id);
+            lock (ReviewsService.Items)
+            {
+                var item = ReviewsService.Items.FirstOrDefault(d => d.Id == id);
 
-            if (item == null)
-                return new OperationResponse(HttpStatusCode.NotFound);
+                if (item == null)
+                    return new OperationResponse(HttpStatusCode.NotFound);
 
-            // The URI id wins over any id in the body, so an update never changes a review's id.
-            review.Id = id;
+                // The URI id wins over any id in the body, so an update never changes a review's id.
+                review.Id = id;
 
-            // Replaces by remove then add, so the updated review moves to the end of the list.
-            ReviewsService.Items.Remove(item);
+                // Replaces by remove then add, so the updated review moves to the end of the list.
+                ReviewsService.Items.Remove(item);
 
-            ReviewsService.Items.Add(review);
+                ReviewsService.Items.Add(review);
+            }
 
             return new OperationResponse(HttpStatusCode.OK);
 

@@ -47,28 +47,33 @@ namespace DortaVel.SimpleRest.WebTest.WebTesting.Services
             if (page != null && page > -1 &&
                 pageCount != null && pageCount > 0)
             {
-                // Example: page 1 with pageCount 3 skips 3 and returns items 3 to 5.
-                var skipCount = page * pageCount;
+                // Example: page 1 with pageCount 3 skips 3 and returns items 3 to 5. Computed as a
+                // long, so a large page never wraps to a negative index.
+                var skipCount = (long?)page * pageCount;
                 var p = new List<Product>();
-                for (int i = skipCount.Value; i < skipCount.Value + pageCount.Value; i++)
-                {
-                    // Stops at the end of the list, so a page past the end is empty rather than an
-                    // error.
-                    if (Items.Count > i)
-                        p.Add(Items[i]);
-                    else
-                        break;
-                }
+                lock (Items)
+                    for (long i = skipCount.Value; i < skipCount.Value + pageCount.Value; i++)
+                    {
+                        // Stops at the end of the list, so a page past the end is empty rather than an
+                        // error.
+                        if (Items.Count > i)
+                            p.Add(Items[(int)i]);
+                        else
+                            break;
+                    }
                 return new OperationResponse<ProductCollection>(new ProductCollection(p));
             }
-            return new OperationResponse<ProductCollection>(new ProductCollection(Items));
+            lock (Items)
+                return new OperationResponse<ProductCollection>(new ProductCollection(Items));
         }
 
         [WebGet(UriTemplate = "{id}")]
         public Product Get(string id)
         {
             // Returns a bare Product, so a missing id yields null rather than a 404 response.
-            var o = Items.FirstOrDefault(d => d.Id == id);
+            Product o;
+            lock (Items)
+                o = Items.FirstOrDefault(d => d.Id == id);
             if (o == null)
                 return null;
             return o;
@@ -77,7 +82,9 @@ namespace DortaVel.SimpleRest.WebTest.WebTesting.Services
         [WebGet(UriTemplate = "{id}/Price")]
         public OperationResponse<Price> GetPrice(string id)
         {
-            var o = Items.FirstOrDefault(d => d.Id == id);
+            Product o;
+            lock (Items)
+                o = Items.FirstOrDefault(d => d.Id == id);
             // 404 when either the product or its price is missing.
             if (o == null)
                 return new OperationResponse<Price>(HttpStatusCode.NotFound);
@@ -92,7 +99,9 @@ namespace DortaVel.SimpleRest.WebTest.WebTesting.Services
         [WebGet(UriTemplate = "{id}/Content")]
         public OperationResponse<Content> GetContent(string id)
         {
-            var o = Items.FirstOrDefault(d => d.Id == id);
+            Product o;
+            lock (Items)
+                o = Items.FirstOrDefault(d => d.Id == id);
             // Same as GetPrice: 404 for a missing product or missing content.
             if (o == null)
                 return new OperationResponse<Content>(HttpStatusCode.NotFound);
@@ -107,13 +116,16 @@ namespace DortaVel.SimpleRest.WebTest.WebTesting.Services
         [WebDelete(UriTemplate = "{id}")]
         public OperationResponse Delete(string id)
         {
-            var o = Items.FirstOrDefault(d => d.Id == id);
-            if (o == null)
-                return new OperationResponse(HttpStatusCode.NotFound);
-            else 
+            lock (Items)
             {
-                Items.Remove(o);
-                return new OperationResponse(HttpStatusCode.OK);
+                var o = Items.FirstOrDefault(d => d.Id == id);
+                if (o == null)
+                    return new OperationResponse(HttpStatusCode.NotFound);
+                else 
+                {
+                    Items.Remove(o);
+                    return new OperationResponse(HttpStatusCode.OK);
+                }
             }
         }
 
@@ -126,7 +138,8 @@ namespace DortaVel.SimpleRest.WebTest.WebTesting.Services
 
             // Any client-supplied Id is replaced by a new GUID.
             item.Id = Guid.NewGuid().ToString();
-            Items.Add(item);
+            lock (Items)
+                Items.Add(item);
             return new OperationResponse<string>(item.Id, HttpStatusCode.Created);
         }
 

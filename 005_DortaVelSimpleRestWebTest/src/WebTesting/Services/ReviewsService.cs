@@ -54,13 +54,16 @@ namespace DortaVel.SimpleRest.WebTest.WebTesting.Services
         [WebGet(UriTemplate = "?entity_id={entityId}&min={min}&max={max}&user_id={userId}&sort={sort}&startdt={startDt}&enddt={endDt}")]
         public OperationResponse<List<Review>> GetAll(string entityId, int min, int max, string userId, string sort, DateTime startDt, DateTime endDt)
         {
-            return new OperationResponse<List<Review>>(Items);
+            lock (Items)
+                return new OperationResponse<List<Review>>(new List<Review>(Items));
         }
 
         [WebGet(UriTemplate = "{id}")]
         public OperationResponse<Review> Get(string id)
         {
-            var o = Items.FirstOrDefault(d => d.Id == id);
+            Review o;
+            lock (Items)
+                o = Items.FirstOrDefault(d => d.Id == id);
             if (o == null)
                 return new OperationResponse<Review>(HttpStatusCode.NotFound);
             return new OperationResponse<Review>(o);
@@ -71,7 +74,8 @@ namespace DortaVel.SimpleRest.WebTest.WebTesting.Services
         {
             // Any Id sent by the client is overwritten with a new GUID.
             review.Id = Guid.NewGuid().ToString();
-            Items.Add(review);
+            lock (Items)
+                Items.Add(review);
             // The new Id is returned with 201 Created.
             return new OperationResponse<string>(review.Id, HttpStatusCode.Created);
         }
@@ -79,14 +83,17 @@ namespace DortaVel.SimpleRest.WebTest.WebTesting.Services
         [WebDelete(UriTemplate = "{id}")]
         public OperationResponse Delete(string id)
         {
-            var o = Items.FirstOrDefault(d => d.Id == id);
-            // A missing id gives 501 Not Implemented here, while Get and Update give 404.
-            if (o == null)            
-                return new OperationResponse(HttpStatusCode.NotImplemented);
-            else 
+            lock (Items)
             {
-                Items.Remove(o);
-                return new OperationResponse(HttpStatusCode.OK);
+                var o = Items.FirstOrDefault(d => d.Id == id);
+                // A missing id gives 404, as in Get and Update.
+                if (o == null)            
+                    return new OperationResponse(HttpStatusCode.NotFound);
+                else 
+                {
+                    Items.Remove(o);
+                    return new OperationResponse(HttpStatusCode.OK);
+                }
             }
         }
 
@@ -94,17 +101,20 @@ namespace DortaVel.SimpleRest.WebTest.WebTesting.Services
         public OperationResponse Update([HttpBody] Review review, string id)
         {
             // Update only replaces an existing item; it does not create one.
-            var o = Items.FirstOrDefault(d => d.Id == id);
-            if (o == null)
-                return new OperationResponse(HttpStatusCode.NotFound);
-            else
+            lock (Items)
             {
-                // The route id overrides any Id in the body.
-                review.Id = id;
-                // Remove then Add moves the updated item to the end of the list.
-                Items.Remove(o);
-                Items.Add(review);
-                return new OperationResponse(HttpStatusCode.OK);
+                var o = Items.FirstOrDefault(d => d.Id == id);
+                if (o == null)
+                    return new OperationResponse(HttpStatusCode.NotFound);
+                else
+                {
+                    // The route id overrides any Id in the body.
+                    review.Id = id;
+                    // Remove then Add moves the updated item to the end of the list.
+                    Items.Remove(o);
+                    Items.Add(review);
+                    return new OperationResponse(HttpStatusCode.OK);
+                }
             }
         }
     }
