@@ -49,7 +49,7 @@ namespace SimpleRest.Core
                     try
                     {
                         var routeInfo = new RouteInfo(new Uri(System.Web.HttpContext.Current.Request.Url.AbsoluteUri.Replace("." + dotSuffix, "")),
-                            System.Web.HttpContext.Current.Request.ApplicationPath.Trim('/') + "/");
+                            System.Web.HttpContext.Current.Request.ApplicationPath.TrimEnd('/') + "/");
                         if (routeInfo.RouteData != null)
                         {
                             var currentHttpContext = new HttpContextWrapper(System.Web.HttpContext.Current);
@@ -132,8 +132,8 @@ namespace SimpleRest.Core
                     // URLs.
                     _pathInfo = "";
                     if (string.IsNullOrEmpty(applicationPath) || !uri.AbsolutePath.StartsWith(applicationPath, StringComparison.OrdinalIgnoreCase))
-                        _appRelativePath = uri.AbsolutePath.Substring(applicationPath.Length);
-                    else _appRelativePath = uri.AbsolutePath;
+                        _appRelativePath = uri.AbsolutePath;
+                    else _appRelativePath = uri.AbsolutePath.Substring(applicationPath.Length - 1);
                 }
 
                 public override string AppRelativeCurrentExecutionFilePath

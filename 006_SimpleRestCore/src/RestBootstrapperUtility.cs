@@ -27,7 +27,7 @@ namespace SimpleRest.Core
             // needs a current HttpContext.
             if (httpapplications == null || httpapplications.Count() == 0)
             {
-                var allBootstrappers = GetAllRestBootstrappers();
+                var allBootstrappers = GetAllRestBootstrappers(ignoreAssemblyResolveErrors);
                 if (allBootstrappers != null)
                     httpapplications = allBootstrappers.ToArray();
             }
@@ -142,8 +142,15 @@ namespace SimpleRest.Core
                         // parameterless constructor.
                         if (type.GetInterface(typeof(IRestBootstrapper).FullName) != null && !type.IsAbstract)
                         {
-                            obj = Activator.CreateInstance(type) as IRestBootstrapper;
-                            results.Add(obj);
+                            // One that cannot be created is skipped alone when errors are ignored.
+                            try
+                            {
+                                obj = Activator.CreateInstance(type) as IRestBootstrapper;
+                                results.Add(obj);
+                            } catch (Exception) {
+                                if(ignoreAssemblyResolveErrors == false)
+                                    throw;
+                            }
                         }
                     }
                 } catch (Exception x) {
@@ -166,7 +173,7 @@ namespace SimpleRest.Core
         /// Gets all restbootstrappers from all assembilies in the /bin folder relative to the root of the application
         /// </summary>
         /// <returns></returns>
-        public static List<IRestBootstrapper> GetAllRestBootstrappers() {
+        public static List<IRestBootstrapper> GetAllRestBootstrappers(bool ignoreAssemblyResolveErrors = true) {
             var binDir = new DirectoryInfo(System.Web.HttpContext.Current.Server.MapPath("~/bin"));
 
             if (binDir.Exists)
@@ -185,7 +192,7 @@ namespace SimpleRest.Core
                         allAssembilies.Add(assmbly);
                     }
                 }
-                return RestBootstrapperUtility.GetAllRestBootstrappers(allAssembilies.ToArray());
+                return RestBootstrapperUtility.GetAllRestBootstrappers(ignoreAssemblyResolveErrors, allAssembilies.ToArray());
             }
 
             return null;

@@ -24,6 +24,13 @@ namespace SimpleRest.Core.Tests
         public void PostInitialize() { Log.Add("post " + (RouteUtility.GetRouteData("v3/scanned/ping", "GET") != null)); }
     }
 
+    public class PlainBootstrapper : IRestBootstrapper
+    {
+        public void PreInitialize() { }
+        public void Initialize(object obj, ApplicationExecutionEventArgs e) { }
+        public void PostInitialize() { }
+    }
+
     public class BootstrapperTests
     {
         /// <summary>
@@ -57,6 +64,15 @@ namespace SimpleRest.Core.Tests
             var route = Assert.Single(RouteUtility.GetRegisteredServiceRoutes(RouteUtility.GetRegisteredServices().Find(d => d.ServiceType.Name == "ScannedService").ServiceType));
             Assert.Same(bootstrapper.Configuration, route.Configuration);
             Assert.Equal("pong", RoutingTests.Dispatch("v3/scanned/ping", "GET"));
+        }
+
+        [Fact]
+        public void GetAllRestBootstrappers_SkipsOnlyTheOneThatCannotBeCreatedUnlessErrorsSurface()
+        {
+            // ScanningBootstrapper, declared first, has no parameterless constructor.
+            var assembly = typeof(PlainBootstrapper).Assembly;
+            Assert.IsType<PlainBootstrapper>(Assert.Single(RestBootstrapperUtility.GetAllRestBootstrappers(assembly)));
+            Assert.Throws<ApplicationException>(() => RestBootstrapperUtility.GetAllRestBootstrappers(false, assembly));
         }
     }
 }

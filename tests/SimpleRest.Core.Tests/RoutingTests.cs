@@ -25,6 +25,12 @@ namespace SimpleRest.Core.Tests
         [WebPost(UriTemplate = "/items/{id}/")] public string PostItem(string id) { return "post " + id; }
     }
 
+    [Service("Upper", 1)]
+    public class UpperService
+    {
+        [WebGet(UriTemplate = "Items")] public string GetItems() { return "items"; }
+    }
+
     [Service("shared", 1)]
     public class SharedAService
     {
@@ -116,6 +122,18 @@ namespace SimpleRest.Core.Tests
             Assert.Equal("Root", RouteUtility.GetOperationMethod(type, "v1/lookup", "x", "GET").Name);
             Assert.Null(RouteUtility.GetOperationMethod(type, "v1/lookup/items/{id}", "x", "DELETE"));
             Assert.Null(RouteUtility.GetOperationMethod(type, "v1/lookup/items", "x", "GET"));
+            Assert.Equal("GetItems", RouteUtility.GetOperationMethod(typeof(UpperService), "v1/Upper/Items", "x", "GET").Name);
+        }
+
+        [Fact]
+        public void RouteInfo_TakesTheApplicationPathOffTheRequestPath()
+        {
+            var type = typeof(RouteInfo).GetNestedType("InternalRequestContext", System.Reflection.BindingFlags.NonPublic);
+            Func<string, string, string> relative = (path, appPath) => ((HttpRequestBase)Activator.CreateInstance(type, new Uri("http://localhost" + path), appPath)).AppRelativeCurrentExecutionFilePath;
+
+            Assert.Equal("~/products/1", relative("/products/1", "/"));
+            Assert.Equal("~/products/1", relative("/api/products/1", "/api/"));
+            Assert.Equal("~/a", relative("/a", "/api/"));
         }
 
         [Fact]

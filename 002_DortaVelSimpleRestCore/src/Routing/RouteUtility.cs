@@ -51,6 +51,10 @@ namespace DortaVel.SimpleRest.Core.Routing {
     #region : Fields :
     private static readonly object _serviceLock;
     private static readonly object _operationLock;
+    /// <summary>
+    /// Guards the operation and instance caches, which concurrent requests fill on first use.
+    /// </summary>
+    private static readonly object _cacheLock;
 
     /// <summary>
     /// Holds a list of all methods with their associated Operation object.
@@ -66,6 +70,7 @@ namespace DortaVel.SimpleRest.Core.Routing {
     static RouteUtility() {
       _serviceLock = new object();
       _operationLock = new object();
+      _cacheLock = new object();
 
       RegisteredServices = new List<ServiceRoute>();
       RegisteredOperations = new List<OperationRoute>();
@@ -168,7 +173,7 @@ namespace DortaVel.SimpleRest.Core.Routing {
     public static string GetRoutePrefix(Type type, string uriTemplate) {
       // Only the path part before "?" takes part in the route, e.g. "items/{id}?sort={s}" gives
       // prefix + "/items/{id}".
-      string[] split = uriTemplate.Split(new[] { '?' });
+      string[] split = (uriTemplate ?? "").Split(new[] { '?' });
       if(split.Length > 0)
         uriTemplate = split[0];
       return GetRoutePrefix(type) + "/" + uriTemplate.Trim(new[] { '/', '\\' });
@@ -214,73 +219,77 @@ namespace DortaVel.SimpleRest.Core.Routing {
 
       if(attribute == null) return null; //not a valid operation
 
-      // Operations are built once per method and cached; this lookup and the write below take no
-      // lock.
-      if(!MethodOperations.ContainsKey(method)) {
-        var InputParameters = new List<OperationParameter>();
-        foreach(var param in method.GetParameters()) {
+      // Operations are built once per method and cached; the lookup and the write below hold the
+      // cache lock.
+      lock(_cacheLock) {
+        if(!MethodOperations.ContainsKey(method)) {
+          var InputParameters = new List<OperationParameter>();
+          foreach(var param in method.GetParameters()) {
 
-          //determine if this param is required at uri, or will be put inside querystring
-          var bIsOptional = false;
-          var split = attribute.UriTemplate.Split(new[] { '?' });
-          var uriTemp = "";
-          var queryTemp = "";
-          if(split.Length > 0) uriTemp = split[0];
-          if(split.Length > 1) queryTemp = split[1];
+            //determine if this param is required at uri, or will be put inside querystring
+            var bIsOptional = false;
+            var split = (attribute.UriTemplate ?? "").Split(new[] { '?' });
+            var uriTemp = "";
+            var queryTemp = "";
+            if(split.Length > 0) uriTemp = split[0];
+            if(split.Length > 1) queryTemp = split[1];
 
-          // A parameter is required only when "{name}" appears in the path part of the template,
-          // compared without case; query parameters and unlisted parameters are both optional.
-          if(uriTemp.ToLower().Contains("{" + param.Name.ToLower() + "}"))
-            bIsOptional = false;
-          else if(queryTemp.ToLower().Contains("{" + param.Name.ToLower() + "}"))
-            bIsOptional = true;
-          else 
-            bIsOptional = true;
+            // A parameter is required only when "{name}" appears in the path part of the template,
+            // compared without case; query parameters and unlisted parameters are both optional.
+            if(uriTemp.ToLower().Contains("{" + param.Name.ToLower() + "}"))
+              bIsOptional = false;
+            else if(queryTemp.ToLower().Contains("{" + param.Name.ToLower() + "}"))
+              bIsOptional = true;
+            else 
+              bIsOptional = true;
           
-          var inputParam = new OperationParameter(param.ParameterType, param.Name, bIsOptional);
-          InputParameters.Add(inputParam);
+            var inputParam = new OperationParameter(param.ParameterType, param.Name, bIsOptional);
+            InputParameters.Add(inputParam);
+          }
+          var operation = new Operation(method.Name, method.ReturnType, attribute.UriTemplate, InputParameters);
+          MethodOperations[method] = operation;
         }
-        var operation = new Operation(method.Name, method.ReturnType, attribute.UriTemplate, InputParameters);
-        MethodOperations[method] = operation;
-      }
 
-      return MethodOperations[method];
+        return MethodOperations[method];
+      }
     }
 
     /// <summary>
     /// Cached per service type; only public methods with an IWebInvokeAttribute become operations.
     /// </summary>
     internal static List<Operation> GetOperations(Type service) {
-      if(!ServiceOperations.ContainsKey(service)) {
-        var operations = new List<Operation>();
-        foreach(var method in service.GetMethods()) {
-          foreach(var attribute in method.GetCustomAttributes(false))
-            if(attribute is IWebInvokeAttribute) {
-              operations.Add(GetOperation(method));
-              break;
-            }
+      lock(_cacheLock) {
+        if(!ServiceOperations.ContainsKey(service)) {
+          var operations = new List<Operation>();
+          foreach(var method in service.GetMethods()) {
+            foreach(var attribute in method.GetCustomAttributes(false))
+              if(attribute is IWebInvokeAttribute) {
+                operations.Add(GetOperation(method));
+                break;
+              }
+          }
+          ServiceOperations.Add(service, operations);
         }
-        // Add throws if two callers build the same type concurrently, since the cache is not
-        // locked.
-        ServiceOperations.Add(service, operations);
+        return ServiceOperations[service];
       }
-      return ServiceOperations[service];
     }
 
 
     internal static object CreateInstance(Type service, CreateInstanceHandler createInstanceHandler) {
       // A cached instance is returned when present; otherwise a new one is made and kept only when
       // the type derives from ServiceExtension and is marked reusable.
-      if(!ServiceInstances.ContainsKey(service)) {
+      lock(_cacheLock) {
+        if(!ServiceInstances.ContainsKey(service)) {
 
-        var instance = createInstanceHandler(service);
+          var instance = createInstanceHandler(service);
 
-        if(service.IsServiceExtension())
-          if((instance as ServiceExtension)._isReusable) {
-            ServiceInstances.Add(service, instance);
-          }
-        return instance;
-      } else return ServiceInstances[service];
+          if(service.IsServiceExtension())
+            if((instance as ServiceExtension)._isReusable) {
+              ServiceInstances.Add(service, instance);
+            }
+          return instance;
+        } else return ServiceInstances[service];
+      }
     }
 
     /// <summary>
@@ -336,10 +345,9 @@ namespace DortaVel.SimpleRest.Core.Routing {
         if(webInvoke != null) {
           string endResult = ((webInvoke.UriTemplate ?? "").Split(new []{ '?' })[0]).Trim(new[] { '/', '\\', ' ' }).Replace("\\", "/");
           // An empty template matches the service root itself; otherwise root + "/" + template,
-          // e.g. "api/v1" and "items/{id}" give "api/v1/items/{id}". Only the template is
-          // lowercased, so the comparison is case-insensitive only when the service root is
-          // already lowercase.
-          string combined = ((string.IsNullOrEmpty(endResult) ? _uri : _uri + "/") + endResult.ToLower());
+          // e.g. "api/v1" and "items/{id}" give "api/v1/items/{id}". Both sides are lowercased,
+          // so the comparison ignores case.
+          string combined = ((string.IsNullOrEmpty(endResult) ? _uri : _uri + "/") + endResult).ToLower();
           //if the request route maatches the combined service and operation route pattern
           if(_route.ToLower().Equals(combined))
             return method;

@@ -14,9 +14,9 @@ namespace SimpleRest.Core.Routing
         public RouteInfo(HttpContext httpContext)
         {
             var uri = httpContext.Request.Url;
-            // Produces the application path with a single trailing slash, e.g. "/api/" becomes
-            // "api/".
-            var appPath = httpContext.Request.ApplicationPath.Trim('/') + "/";
+            // Produces the application path with a single trailing slash, e.g. "/api" becomes
+            // "/api/" and "/" stays "/".
+            var appPath = httpContext.Request.ApplicationPath.TrimEnd('/') + "/";
 
             var capturedContext = new InternalHttpContext(uri, appPath);
 
@@ -55,13 +55,13 @@ namespace SimpleRest.Core.Routing
             public InternalRequestContext(Uri uri, string applicationPath)
             {
                 _pathInfo = "";
-                // The app-relative path is taken from the absolute path when the application path
-                // is empty or the path does not start with it; otherwise the whole absolute path
-                // is kept.
+                // The whole absolute path is kept when the application path is empty or the path
+                // does not start with it; otherwise the application path is taken off, keeping its
+                // last "/", e.g. "/api/products/1" under "/api/" gives "/products/1".
                 if (string.IsNullOrEmpty(applicationPath) || !uri.AbsolutePath.StartsWith(applicationPath, StringComparison.OrdinalIgnoreCase)) {
-                    _appRelativePath = uri.AbsolutePath.Substring(applicationPath.Length);
-                } else {
                     _appRelativePath = uri.AbsolutePath;
+                } else {
+                    _appRelativePath = uri.AbsolutePath.Substring(applicationPath.Length - 1);
                 }
             }
 

@@ -22,6 +22,7 @@ namespace SimpleRest.Core.Routing
         {
             _serviceLock = new object();
             _operationLock = new object();
+            _cacheLock = new object();
 
             RegisteredServices = new List<ServiceRoute>();
             RegisteredOperations = new List<OperationRoute>();
@@ -188,47 +189,50 @@ namespace SimpleRest.Core.Routing
             if (o == null)
                 return null;
 
-            if (!MethodOperations.ContainsKey(method))
+            lock (_cacheLock)
             {
-                List<OperationParameter> parameters = new List<OperationParameter>();
-                foreach (var prm in method.GetParameters())
+                if (!MethodOperations.ContainsKey(method))
                 {
-                    bool queryString = false;
+                    List<OperationParameter> parameters = new List<OperationParameter>();
+                    foreach (var prm in method.GetParameters())
+                    {
+                        bool queryString = false;
 
-                    // Split out the route and querystring
-                    string[] routeComponents = (o.UriTemplate ?? "").Split(new char[] { '?' });
-                    string routeUri = "";
-                    string routeQuery = "";
+                        // Split out the route and querystring
+                        string[] routeComponents = (o.UriTemplate ?? "").Split(new char[] { '?' });
+                        string routeUri = "";
+                        string routeQuery = "";
 
-                    if (routeComponents.Length > 0)
-                        routeUri = routeComponents[0];
+                        if (routeComponents.Length > 0)
+                            routeUri = routeComponents[0];
 
-                    if (routeComponents.Length > 1)
-                        routeQuery = routeComponents[1];
+                        if (routeComponents.Length > 1)
+                            routeQuery = routeComponents[1];
 
-                    // A parameter is bound from the path only when "{name}" appears before the
-                    // "?", ignoring case. Every other parameter, including one not named anywhere
-                    // in the template, is treated as a query-string value.
-                    if (routeUri.ToLower().Contains("{" + prm.Name.ToLower() + "}"))
-                        queryString = false;
-                    else if (routeQuery.ToLower().Contains("{" + prm.Name.ToLower() + "}"))
-                        queryString = true;
-                    else
-                        queryString = true;
+                        // A parameter is bound from the path only when "{name}" appears before the
+                        // "?", ignoring case. Every other parameter, including one not named anywhere
+                        // in the template, is treated as a query-string value.
+                        if (routeUri.ToLower().Contains("{" + prm.Name.ToLower() + "}"))
+                            queryString = false;
+                        else if (routeQuery.ToLower().Contains("{" + prm.Name.ToLower() + "}"))
+                            queryString = true;
+                        else
+                            queryString = true;
 
-                    OperationParameter param = new OperationParameter(prm.ParameterType, prm.Name, queryString);
+                        OperationParameter param = new OperationParameter(prm.ParameterType, prm.Name, queryString);
 
-                    parameters.Add(param);
+                        parameters.Add(param);
+                    }
+
+                    // Keeps the query part. Base "api/v1" with template "orders/{id}?q={q}" gives
+                    // "api/v1/orders/{id}?q={q}", where id comes from the path and q from the query.
+                    Operation op = new Operation(method.Name, method.ReturnType, routeUriBase + "/" + o.UriTemplate, method, o.Method, parameters);
+
+                    MethodOperations[method] = op;
                 }
 
-                // Keeps the query part. Base "api/v1" with template "orders/{id}?q={q}" gives
-                // "api/v1/orders/{id}?q={q}", where id comes from the path and q from the query.
-                Operation op = new Operation(method.Name, method.ReturnType, routeUriBase + "/" + o.UriTemplate, method, o.Method, parameters);
-
-                MethodOperations[method] = op;
+                return MethodOperations[method];
             }
-
-            return MethodOperations[method];
         }
 
         /// <summary>
@@ -237,26 +241,29 @@ namespace SimpleRest.Core.Routing
         /// </summary>
         public static List<Operation> GetOperations(Type service)
         {
-            if (!ServiceOperations.ContainsKey(service))
+            lock (_cacheLock)
             {
-                List<Operation> operations = new List<Operation>();
-
-                foreach (var method in service.GetMethods())
+                if (!ServiceOperations.ContainsKey(service))
                 {
-                    foreach (var attr in method.GetCustomAttributes(false))
+                    List<Operation> operations = new List<Operation>();
+
+                    foreach (var method in service.GetMethods())
                     {
-                        if (attr is IWebInvokeAttribute)
+                        foreach (var attr in method.GetCustomAttributes(false))
                         {
-                            operations.Add(GetOperation(GetRoutePrefix(service), method));
-                            break;
+                            if (attr is IWebInvokeAttribute)
+                            {
+                                operations.Add(GetOperation(GetRoutePrefix(service), method));
+                                break;
+                            }
                         }
                     }
+
+                    ServiceOperations.Add(service, operations);
                 }
 
-                ServiceOperations.Add(service, operations);
+                return ServiceOperations[service];
             }
-
-            return ServiceOperations[service];
         }
 
         /// <summary>
@@ -266,21 +273,24 @@ namespace SimpleRest.Core.Routing
         /// </summary>
         internal static object CreateInstance(Type service, CreateInstanceHandler createInstanceHandler)
         {
-            if (!ServiceInstances.ContainsKey(service))
+            lock (_cacheLock)
             {
-                var servicelol = createInstanceHandler(service);
-                if (service.IsServiceExtension())
+                if (!ServiceInstances.ContainsKey(service))
                 {
-                    if ((servicelol as ServiceBase)._isReusable)
+                    var servicelol = createInstanceHandler(service);
+                    if (service.IsServiceExtension())
                     {
-                        ServiceInstances.Add(service, servicelol);
+                        if ((servicelol as ServiceBase)._isReusable)
+                        {
+                            ServiceInstances.Add(service, servicelol);
+                        }
                     }
-                }
 
-                return servicelol;
+                    return servicelol;
+                }
+                else
+                    return ServiceInstances[service];
             }
-            else
-                return ServiceInstances[service];
         }
 
         /// <summary>
@@ -354,7 +364,7 @@ namespace SimpleRest.Core.Routing
                     // The HTTP verb comparison ignores case.
                     if (invoke.Method.ToLower() == requestHttpMethod.ToLower())
                     {
-                        if (routecleaned.ToLower().Equals((string.IsNullOrEmpty(uricleaned) ? rootcleaned : rootcleaned + "/") + uricleaned.ToLower()))
+                        if (routecleaned.ToLower().Equals(((string.IsNullOrEmpty(uricleaned) ? rootcleaned : rootcleaned + "/") + uricleaned).ToLower()))
                         {
                             return method;
                         }

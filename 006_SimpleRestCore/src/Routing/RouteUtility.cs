@@ -115,6 +115,10 @@ namespace SimpleRest.Core.Routing
 
         private static object _serviceLock;
         private static object _operationLock;
+        /// <summary>
+        /// Guards the MethodInfo and Type caches, which concurrent requests fill on first use.
+        /// </summary>
+        private static object _cacheLock;
 
         /// <summary>
         /// Filled only by the static constructor's event handlers, so a route appears here once its
