@@ -9,13 +9,15 @@ namespace DortaVel.SimpleRest.Serialization
 {
     /// <summary>
     /// Process-wide cache of per-type reflection results keyed by Type; entries are only ever
-    /// added.
+    /// added, and are added and read under one lock, so no thread sees an entry another thread
+    /// is still filling.
     /// </summary>
     public static class ObjectCache
     {
 		public static readonly List<Type> PrimitiveTypes;
 
 		private static Hashtable Items;
+		private static readonly object SyncRoot = new object();
 		static ObjectCache()
 		{
 			List<Type> types = new List<Type>();
@@ -42,11 +44,14 @@ namespace DortaVel.SimpleRest.Serialization
 		public static PropertyInfo GetTypeProperty(Type type, string propertyName)
 		{
 			TypeCacheItem t = null;
-			if(Items.ContainsKey(type))
+			lock(SyncRoot)
 			{
-				t = Items[type] as TypeCacheItem;
+				if(Items.ContainsKey(type))
+				{
+					t = Items[type] as TypeCacheItem;
+				}
+				else t = CacheType(type);
 			}
-			else t = CacheType(type);
 
 			// The Hashtable indexer gives null for a missing key, so an unknown name returns null.
 			return t.AssociatedProperties[propertyName.ToLower()] as PropertyInfo;
@@ -54,31 +59,44 @@ namespace DortaVel.SimpleRest.Serialization
 
 		public static TypeCacheItem CacheType(Type type)
 		{
-			if(Items.ContainsKey(type))
-				return Items[type] as TypeCacheItem;
+			lock(SyncRoot)
+			{
+				if(Items.ContainsKey(type))
+					return Items[type] as TypeCacheItem;
 
-			TypeCacheItem item = new TypeCacheItem();
-			// The entry is stored before it is filled, so the IsCollectionType and IsPrimiviteType
-			// calls below, which call CacheType themselves, find it instead of recursing.
-			Items.Add(type, item);
-			item.IsCollection = IsCollectionType(type);
-			item.IsPrimitive = IsPrimiviteType(type);
-			item.Target = type;
-			item.AssociatedProperties = new Hashtable();
-			item.AssociatedAttributes = new Hashtable();
-			foreach(PropertyInfo info in type.GetProperties())
-			{
-				// Keys are lower-cased so lookups by XML node name ignore case; two properties
-				// differing only in case make Add throw.
-				item.AssociatedProperties.Add(info.Name.ToLower(), info);
+				TypeCacheItem item = new TypeCacheItem();
+				// The entry is stored before it is filled, so the IsCollectionType and IsPrimiviteType
+				// calls below, which call CacheType themselves, find it instead of recursing; other
+				// threads wait for the lock and see it filled.
+				Items.Add(type, item);
+				try
+				{
+					item.IsCollection = IsCollectionType(type);
+					item.IsPrimitive = IsPrimiviteType(type);
+					item.Target = type;
+					item.AssociatedProperties = new Hashtable();
+					item.AssociatedAttributes = new Hashtable();
+					foreach(PropertyInfo info in type.GetProperties())
+					{
+						// Keys are lower-cased so lookups by XML node name ignore case; two properties
+						// differing only in case make Add throw.
+						item.AssociatedProperties.Add(info.Name.ToLower(), info);
+					}
+					foreach(object o in type.GetCustomAttributes(true))
+					{
+						// Keyed by the attribute's exact runtime type, so GetAttribute<T> finds only
+						// attributes of exactly T, not subclasses.
+						item.AssociatedAttributes.Add(o.GetType(), o);
+					}
+				}
+				catch
+				{
+					// A type that cannot be cached is not left behind half filled.
+					Items.Remove(type);
+					throw;
+				}
+				return item;
 			}
-			foreach(object o in type.GetCustomAttributes(true))
-			{
-				// Keyed by the attribute's exact runtime type, so GetAttribute<T> finds only
-				// attributes of exactly T, not subclasses.
-				item.AssociatedAttributes.Add(o.GetType(), o);
-			}
-			return item;
 		}
 
 		public static TypeCacheItem GetType(object obj)
@@ -87,10 +105,13 @@ namespace DortaVel.SimpleRest.Serialization
 				return null;
 
 			Type type = obj.GetType();
-			if(!Items.ContainsKey(type))
-				CacheType(type);
+			lock(SyncRoot)
+			{
+				if(!Items.ContainsKey(type))
+					CacheType(type);
 
-			return Items[type] as TypeCacheItem;
+				return Items[type] as TypeCacheItem;
+			}
 		}
 
 		/// <summary>
@@ -98,15 +119,19 @@ namespace DortaVel.SimpleRest.Serialization
 		/// </summary>
 		public static void Add(TypeCacheItem item)
 		{
-			Items.Add(item.Target, item);
+			lock(SyncRoot)
+				Items.Add(item.Target, item);
 		}
 
 		public static IEnumerable<PropertyInfo> GetProperties(Type type)
 		{
 			TypeCacheItem info = null;
-			if(!Items.ContainsKey(type))
-				info = CacheType(type);
-			else info = Items[type] as TypeCacheItem;
+			lock(SyncRoot)
+			{
+				if(!Items.ContainsKey(type))
+					info = CacheType(type);
+				else info = Items[type] as TypeCacheItem;
+			}
 			return info.AssociatedProperties.Values.Cast<PropertyInfo>();
 		}
 
@@ -143,11 +168,15 @@ namespace DortaVel.SimpleRest.Serialization
 
 		public static T GetAttribute<T>(Type type) where T : Attribute
 		{
-			if(!Items.ContainsKey(type))
-				CacheType(type);
+			TypeCacheItem item = null;
+			lock(SyncRoot)
+			{
+				if(!Items.ContainsKey(type))
+					CacheType(type);
+				item = Items[type] as TypeCacheItem;
+			}
 
 			Type t = typeof(T);
-			TypeCacheItem item = Items[type] as TypeCacheItem;
 
 			if(!item.AssociatedAttributes.ContainsKey(t))
 				return default(T);
@@ -157,6 +186,10 @@ namespace DortaVel.SimpleRest.Serialization
 
 		public static Type GetGenericArgumentForCollection(Type type)
 		{			
+			// An array gives its element type, so int[] yields Int32.
+			if(type.IsArray)
+				return type.GetElementType();
+
 			Type[] generics = type.GetGenericArguments();
             // Walks up base types until one has generic arguments, so a class deriving from
             // List<Order> yields Order; null when no type in the chain is generic.

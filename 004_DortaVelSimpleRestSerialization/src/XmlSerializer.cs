@@ -215,15 +215,38 @@ namespace DortaVel.SimpleRest.Serialization
                 doc.XmlResolver = null;
                 doc.LoadXml(content);
 
-                // FirstChild is taken as the root element, so the text must start with it rather
-                // than a declaration or comment.
-                return this.DeSerialize(obj, doc.FirstChild);
+                // The document element is taken as the root, past any declaration or comment
+                // before it.
+                return this.DeSerialize(obj, doc.DocumentElement);
             }
+        }
+
+        /// <summary>
+        /// Finds the property that a node or attribute name stands for: the one whose
+        /// XmlElementAttribute gives it that name, else the one of that name in any case.
+        /// </summary>
+        private static PropertyInfo GetNamedProperty(Type type, string name)
+        {
+            return ObjectCache.GetProperties(type).FirstOrDefault(p => p.GetCustomAttributes(typeof(Attributes.XmlElementAttribute), true).Cast<Attributes.XmlElementAttribute>().Any(a => a.Name == name))
+                ?? ObjectCache.GetTypeProperty(type, name);
         }
 
         private object DeSerialize(object obj, XmlNode inputNode)
         {
             Type objType = ObjectCache.GetType(obj).Target;
+
+            // Properties written as XML attributes come back from the node's own attributes; an
+            // empty value of a value type gives its default value.
+            foreach(XmlAttribute attribute in inputNode.Attributes ?? (IEnumerable)new XmlAttribute[0])
+            {
+                PropertyInfo attributeInfo = GetNamedProperty(objType, attribute.Name);
+                if(attributeInfo != null && ObjectCache.IsPrimiviteType(attributeInfo.PropertyType))
+                    attributeInfo.SetValue(obj, attribute.Value.Length == 0 && attributeInfo.PropertyType.IsValueType ? null
+                        : attributeInfo.PropertyType == typeof(Guid) ? new Guid(attribute.Value)
+                        : attributeInfo.PropertyType.IsEnum ? Enum.Parse(attributeInfo.PropertyType, attribute.Value)
+                        : Convert.ChangeType(attribute.Value, attributeInfo.PropertyType), null);
+            }
+
             foreach(XmlNode node in inputNode.ChildNodes)
             {
                 // Collections of primitives are filled by calling their Add method once per child
@@ -254,15 +277,17 @@ namespace DortaVel.SimpleRest.Serialization
                 }
                 else
                 {
-                    // Lookup ignores the case of the node name; nodes with no matching property
-                    // are skipped.
-                    PropertyInfo info = ObjectCache.GetTypeProperty(objType, node.Name);
+                    // A custom element name is looked up first, then the property name in any
+                    // case; nodes with no matching property are skipped.
+                    PropertyInfo info = GetNamedProperty(objType, node.Name);
                     if(info != null)
                     {
                         if(ObjectCache.IsPrimiviteType(info.PropertyType))
                         {
                             object val = null;
-                            if(info.PropertyType.IsValueType && node.InnerText == null)
+                            // A null value was written as a self-closing element, whose text is
+                            // empty, so a value type gets its default value.
+                            if(info.PropertyType.IsValueType && String.IsNullOrEmpty(node.InnerText))
                                 val = Activator.CreateInstance(info.PropertyType);
                             else
                             {
@@ -284,17 +309,24 @@ namespace DortaVel.SimpleRest.Serialization
                         }
                         else
                         {
-                            if(ObjectCache.IsPrimiviteType(info.PropertyType))
+                            if(ObjectCache.IsCollectionType(info.PropertyType))
                             {
                                 object o = Activator.CreateInstance(info.PropertyType, node.ChildNodes.Count);
                                 int i = 0;
-                                foreach(XmlNode subNode in node.ChildNodes)
+                                // Primitive items are read from their text, one Add per child, as
+                                // for a collection of primitives above.
+                                if(ObjectCache.IsPrimiviteType(ObjectCache.GetGenericArgumentForCollection(info.PropertyType)))
+                                    this.DeSerialize(o, node);
+                                else
                                 {
-                                    object temp = Activator.CreateInstance(ObjectCache.GetGenericArgumentForCollection(info.PropertyType));
-                                    this.DeSerialize(temp, subNode);
-                                    MethodInfo infoo = info.PropertyType.GetMethod("Add");
-                                    infoo.Invoke(o, new object[] { temp });
-                                    ++i;
+                                    foreach(XmlNode subNode in node.ChildNodes)
+                                    {
+                                        object temp = Activator.CreateInstance(ObjectCache.GetGenericArgumentForCollection(info.PropertyType));
+                                        this.DeSerialize(temp, subNode);
+                                        MethodInfo infoo = info.PropertyType.GetMethod("Add");
+                                        infoo.Invoke(o, new object[] { temp });
+                                        ++i;
+                                    }
                                 }
                                 info.SetValue(obj, o, null);
                             }

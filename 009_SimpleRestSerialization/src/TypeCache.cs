@@ -9,7 +9,8 @@ using System.Collections.Generic;
 namespace SimpleRest.Serialization
 {
     /// <summary>
-    /// A process-wide reflection cache keyed by Type in an unsynchronized Hashtable.
+    /// A process-wide reflection cache keyed by Type in a Hashtable; entries are added and read
+    /// under one lock, so no thread sees an entry another thread is still filling.
     /// </summary>
     public static class TypeCache
     {
@@ -39,6 +40,8 @@ namespace SimpleRest.Serialization
         }
 
         private static Hashtable Items { get; set; }
+
+        private static readonly object SyncRoot = new object();
 
         /// <summary>
         /// Builds a fixed sample value for a primitive or a nullable primitive, mostly using each
@@ -123,6 +126,11 @@ namespace SimpleRest.Serialization
             {
                 obj = decimal.MaxValue;
             }
+            else if (primitiveType.IsEnum)
+            {
+                // Enums count as primitive; the sample is the first declared value.
+                obj = Enum.GetValues(primitiveType).GetValue(0);
+            }
             else
             {
                 throw new Exception("Primitive type not supported.");
@@ -143,9 +151,10 @@ namespace SimpleRest.Serialization
 
         /// <summary>
         /// Builds a sample object, recursing into properties and adding one element to each generic
-        /// collection.
+        /// collection or array. parents holds the types being built further up, for which null is
+        /// given instead.
         /// </summary>
-        public static object GetHydratedSampleObject(Type type)
+        public static object GetHydratedSampleObject(Type type, HashSet<Type> parents = null)
         {
             if (IsPrimiviteType(type)) 
             {
@@ -159,8 +168,9 @@ namespace SimpleRest.Serialization
 
             if (IsCollectionType(type))
             {
-                // If it's a collection, then just insert a dummy object.
-                obj = Activator.CreateInstance(type);
+                // If it's a collection, then just insert a dummy object. An array is created with
+                // room for that one item.
+                obj = type.IsArray ? Array.CreateInstance(type.GetElementType(), 1) : Activator.CreateInstance(type);
                 // A class derived from List<T> has no generic arguments of its own, so the base
                 // type is checked one level up.
                 typeArgs = type.GetGenericArguments();
@@ -185,27 +195,44 @@ namespace SimpleRest.Serialization
                     }
                     else
                     {
-                        method.Invoke(obj, new object[1] { TypeCache.GetHydratedSampleObject(methodTypeParameter) });
+                        method.Invoke(obj, new object[1] { TypeCache.GetHydratedSampleObject(methodTypeParameter, parents) });
                     }
+                }
+
+                if (type.IsArray)
+                {
+                    ((Array)obj).SetValue(TypeCache.GetHydratedSampleObject(type.GetElementType(), parents), 0);
                 }
 
                 return obj;
             }
 
-            // Needs a public parameterless constructor, and a self-referencing property type
-            // recurses without end.
+            // Needs a public parameterless constructor. A type already being built further up,
+            // such as the type of a parent link, is left null so that the recursion ends.
+            if (parents != null && parents.Contains(type))
+            {
+                return null;
+            }
+
+            parents = new HashSet<Type>(parents ?? new HashSet<Type>()) { type };
             obj = Activator.CreateInstance(type);
             var properties = TypeCache.GetProperties(type);
 
             foreach (var propertyInfo in properties)
             {
+                // Get-only properties and indexers cannot be set, so they are skipped.
+                if (!propertyInfo.CanWrite || propertyInfo.GetIndexParameters().Length > 0)
+                {
+                    continue;
+                }
+
                 if (TypeCache.IsPrimiviteType(propertyInfo.PropertyType))
                 {
                     propertyInfo.SetValue(obj, TypeCache.GetPrimitiveSampleObject(propertyInfo.PropertyType), null);
                 }
                 else
                 {
-                    propertyInfo.SetValue(obj, TypeCache.GetHydratedSampleObject(propertyInfo.PropertyType), null);
+                    propertyInfo.SetValue(obj, TypeCache.GetHydratedSampleObject(propertyInfo.PropertyType, parents), null);
                 }
             }
 
@@ -219,13 +246,16 @@ namespace SimpleRest.Serialization
         {
             TypeCacheItem item = null;
 
-            if (TypeCache.Items.ContainsKey(type))
+            lock (SyncRoot)
             {
-                item = TypeCache.Items[type] as TypeCacheItem;
-            }
-            else
-            {
-                item = CacheType(type);
+                if (TypeCache.Items.ContainsKey(type))
+                {
+                    item = TypeCache.Items[type] as TypeCacheItem;
+                }
+                else
+                {
+                    item = CacheType(type);
+                }
             }
 
             return item.AssociatedProperties[propertyName.ToLower()] as PropertyInfo;
@@ -233,35 +263,47 @@ namespace SimpleRest.Serialization
 
         public static TypeCacheItem CacheType(Type type)
         {
-            if (TypeCache.Items.ContainsKey(type))
+            lock (SyncRoot)
             {
-                return TypeCache.Items[type] as TypeCacheItem;
+                if (TypeCache.Items.ContainsKey(type))
+                {
+                    return TypeCache.Items[type] as TypeCacheItem;
+                }
+
+                TypeCacheItem item = new TypeCacheItem();
+                // The item is registered before it is filled in, so recursive calls see it as already
+                // cached; other threads wait for the lock and see it filled.
+                Items.Add(type, item);
+
+                try
+                {
+                    item.IsCollection = TypeCache.IsCollectionType(type);
+                    item.IsPrimitive = TypeCache.IsPrimiviteType(type);
+                    item.Target = type;
+                    item.AssociatedProperties = new Hashtable();
+                    item.AssociatedAttributes = new Hashtable();
+
+                    foreach (var property in type.GetProperties())
+                    {
+                        // Two properties that differ only in case make Add throw on the duplicate key.
+                        item.AssociatedProperties.Add(property.Name.ToLower(), property);
+                    }
+
+                    foreach (var attr in type.GetCustomAttributes(true))
+                    {
+                        // Two attributes of the same type make Add throw on the duplicate key.
+                        item.AssociatedAttributes.Add(attr.GetType(), attr);
+                    }
+                }
+                catch
+                {
+                    // A type that cannot be cached is not left behind half filled.
+                    Items.Remove(type);
+                    throw;
+                }
+
+                return item;
             }
-
-            TypeCacheItem item = new TypeCacheItem();
-            // The item is registered before it is filled in, so recursive calls see it as already
-            // cached.
-            Items.Add(type, item);
-
-            item.IsCollection = TypeCache.IsCollectionType(type);
-            item.IsPrimitive = TypeCache.IsPrimiviteType(type);
-            item.Target = type;
-            item.AssociatedProperties = new Hashtable();
-            item.AssociatedAttributes = new Hashtable();
-
-            foreach (var property in type.GetProperties())
-            {
-                // Two properties that differ only in case make Add throw on the duplicate key.
-                item.AssociatedProperties.Add(property.Name.ToLower(), property);
-            }
-
-            foreach (var attr in type.GetCustomAttributes(true))
-            {
-                // Two attributes of the same type make Add throw on the duplicate key.
-                item.AssociatedAttributes.Add(attr.GetType(), attr);
-            }
-
-            return item;
         }
 
         public static TypeCacheItem GetType(object obj)
@@ -273,12 +315,15 @@ namespace SimpleRest.Serialization
 
             var type = obj.GetType();
 
-            if (!TypeCache.Items.ContainsKey(type))
+            lock (SyncRoot)
             {
-                TypeCache.CacheType(type);
-            }
+                if (!TypeCache.Items.ContainsKey(type))
+                {
+                    TypeCache.CacheType(type);
+                }
 
-            return TypeCache.Items[type] as TypeCacheItem;
+                return TypeCache.Items[type] as TypeCacheItem;
+            }
         }
 
         /// <summary>
@@ -286,20 +331,26 @@ namespace SimpleRest.Serialization
         /// </summary>
         public static void Add(TypeCacheItem item)
         {
-            TypeCache.Items.Add(item.Target, item);
+            lock (SyncRoot)
+            {
+                TypeCache.Items.Add(item.Target, item);
+            }
         }
 
         public static IEnumerable<PropertyInfo> GetProperties(Type type)
         {
             TypeCacheItem item = null;
 
-            if (!TypeCache.Items.ContainsKey(type))
+            lock (SyncRoot)
             {
-                item = CacheType(type);
-            }
-            else
-            {
-                item = TypeCache.Items[type] as TypeCacheItem;
+                if (!TypeCache.Items.ContainsKey(type))
+                {
+                    item = CacheType(type);
+                }
+                else
+                {
+                    item = TypeCache.Items[type] as TypeCacheItem;
+                }
             }
 
             return item.AssociatedProperties.Values.Cast<PropertyInfo>();
@@ -398,14 +449,19 @@ namespace SimpleRest.Serialization
         /// </summary>
         public static T GetAttribute<T>(Type type) where T : Attribute
         {
-            if (!TypeCache.Items.ContainsKey(type))
+            TypeCacheItem item = null;
+
+            lock (SyncRoot)
             {
-                TypeCache.CacheType(type);
+                if (!TypeCache.Items.ContainsKey(type))
+                {
+                    TypeCache.CacheType(type);
+                }
+
+                item = TypeCache.Items[type] as TypeCacheItem;
             }
 
             Type attributeType = typeof(T);
-
-            TypeCacheItem item = TypeCache.Items[type] as TypeCacheItem;
 
             if(item.AssociatedAttributes == null || !item.AssociatedAttributes.ContainsKey(attributeType))
             {
@@ -418,11 +474,16 @@ namespace SimpleRest.Serialization
         }
 
         /// <summary>
-        /// Walks up the base types until it finds generic arguments; a non-generic array yields
-        /// null.
+        /// Gives an array's element type; otherwise walks up the base types until it finds generic
+        /// arguments, and a collection with none yields null.
         /// </summary>
         public static Type GetGenericArgumentForCollection(Type type)
         {
+            if (type.IsArray)
+            {
+                return type.GetElementType();
+            }
+
             var generics = type.GetGenericArguments();
             if (generics.Length == 0 && type.BaseType != null)
             {
@@ -434,7 +495,7 @@ namespace SimpleRest.Serialization
                 throw new Exception("Serializer will only allow for one generic type for collections.");
             }
 
-            // This could be null if the the array is not a generic type.
+            // This could be null if the the collection is not a generic type.
             if (generics.Length == 1)
             {
                 return generics[0];

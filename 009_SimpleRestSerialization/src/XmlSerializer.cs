@@ -12,7 +12,8 @@ namespace SimpleRest.Serialization
 
     /// <summary>
     /// Converts objects to XML by reflecting over their public properties through TypeCache, and
-    /// rebuilds objects by matching child element names to property names.
+    /// rebuilds objects by matching child element and attribute names to property names or to
+    /// the names given by XmlElementAttribute.
     /// </summary>
     public class XmlSerializer
     {
@@ -275,26 +276,43 @@ namespace SimpleRest.Serialization
             var doc = new XmlDocument();
             doc.LoadXml(content);
 
-            // The first node of the document is taken as the root, and its children are matched
-            // against the properties of obj.
-            return this.DeSerialize(obj, doc.FirstChild);
+            // The document element is taken as the root, past any declaration or comment before
+            // it, and its children are matched against the properties of obj.
+            return this.DeSerialize(obj, doc.DocumentElement);
+        }
+
+        /// <summary>
+        /// Finds the property that a node or attribute name stands for: the one whose
+        /// XmlElementAttribute gives it that name, else the one of that name in any case.
+        /// </summary>
+        private static PropertyInfo GetNamedProperty(Type type, string name)
+        {
+            return TypeCache.GetProperties(type).FirstOrDefault(p => p.GetCustomAttributes(typeof(XmlElementAttribute), true).Cast<XmlElementAttribute>().Any(a => a.Name == name))
+                ?? TypeCache.GetTypeProperty(type, name);
         }
 
         /// <summary>
         /// Fills obj in place and returns the same instance. A collection of primitives gets one
-        /// Add call per child node. Otherwise each child is matched to a property by name, and
-        /// names with no matching property are skipped.
+        /// Add call per child node. Otherwise each child is matched to a property by its custom or
+        /// own name, and names with no matching property are skipped.
         /// </summary>
         private object DeSerialize(object obj, XmlNode inputNode)
         {
             var type = TypeCache.GetType(obj).Target;
 
             // Properties written as XML attributes come back from the node's own attributes.
+            // An empty value of a value type, written for null, gives null or the default value.
             foreach (XmlAttribute attribute in inputNode.Attributes ?? (IEnumerable)new XmlAttribute[0])
             {
-                var attributeProperty = TypeCache.GetTypeProperty(type, attribute.Name);
+                var attributeProperty = GetNamedProperty(type, attribute.Name);
                 if (attributeProperty != null && TypeCache.IsPrimiviteType(attributeProperty.PropertyType, true))
-                    attributeProperty.SetValue(obj, Convert.ChangeType(attribute.Value, attributeProperty.PropertyType), null);
+                {
+                    var attributeType = TypeCache.GetNullableType(attributeProperty.PropertyType) ?? attributeProperty.PropertyType;
+                    attributeProperty.SetValue(obj, attribute.Value.Length == 0 && attributeType.IsValueType ? null
+                        : attributeType == typeof(Guid) ? new Guid(attribute.Value)
+                        : attributeType.IsEnum ? Enum.Parse(attributeType, attribute.Value)
+                        : Convert.ChangeType(attribute.Value, attributeType), null);
+                }
             }
 
             foreach (var childNode in inputNode.ChildNodes)
@@ -330,29 +348,33 @@ namespace SimpleRest.Serialization
                     {
                     }
 
-                    var propertyInfo = TypeCache.GetTypeProperty(type, node.Name);
+                    var propertyInfo = GetNamedProperty(type, node.Name);
 
                     if (propertyInfo != null)
                     {
                         if (TypeCache.IsPrimiviteType(propertyInfo.PropertyType, true))
                         {
                             object value = null;
+                            // A nullable property takes a value of its underlying type.
+                            var valueType = TypeCache.GetNullableType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
 
-                            if (propertyInfo.PropertyType.IsValueType && node.InnerText == null)
+                            // A null value was written as a self-closing element, whose text is
+                            // empty: a value type then gets null or its default value.
+                            if (propertyInfo.PropertyType.IsValueType && string.IsNullOrEmpty(node.InnerText))
                             {
                                 value = Activator.CreateInstance(propertyInfo.PropertyType);
                             }
-                            else if (propertyInfo.PropertyType == typeof(Guid))
+                            else if (valueType == typeof(Guid))
                             {
                                 value = new Guid(node.InnerText);
                             }
-                            else if (propertyInfo.PropertyType.IsEnum)
+                            else if (valueType.IsEnum)
                             {
-                                value = Convert.ChangeType(Enum.Parse(propertyInfo.PropertyType, node.InnerText), propertyInfo.PropertyType);
+                                value = Convert.ChangeType(Enum.Parse(valueType, node.InnerText), valueType);
                             }
                             else
                             {
-                                value = Convert.ChangeType(node.InnerText, propertyInfo.PropertyType);
+                                value = Convert.ChangeType(node.InnerText, valueType);
                             }
 
                             propertyInfo.SetValue(obj, value, null);
@@ -361,18 +383,26 @@ namespace SimpleRest.Serialization
                         {
                             // The child-node count is passed as the constructor argument, so the
                             // collection type needs a constructor taking one int, as List<T> has.
-                            // Each child becomes a new element object, which needs a parameterless
-                            // constructor.
+                            // Primitive items are read from their text, one Add per child, as for a
+                            // collection of primitives above. Otherwise each child becomes a new
+                            // element object, which needs a parameterless constructor.
                             var newCollection = Activator.CreateInstance(propertyInfo.PropertyType, node.ChildNodes.Count);
                             int i = 0;
-                            foreach (var innerNode in node.ChildNodes)
+                            if (TypeCache.IsPrimiviteType(TypeCache.GetGenericArgumentForCollection(propertyInfo.PropertyType), true))
                             {
-                                var newObject = Activator.CreateInstance(TypeCache.GetGenericArgumentForCollection(propertyInfo.PropertyType));
-                                DeSerialize(newObject, innerNode as XmlNode);
+                                DeSerialize(newCollection, node);
+                            }
+                            else
+                            {
+                                foreach (var innerNode in node.ChildNodes)
+                                {
+                                    var newObject = Activator.CreateInstance(TypeCache.GetGenericArgumentForCollection(propertyInfo.PropertyType));
+                                    DeSerialize(newObject, innerNode as XmlNode);
 
-                                var methodInfo = propertyInfo.PropertyType.GetMethod("Add");
-                                methodInfo.Invoke(newCollection, new [] { newObject });
-                                i++;
+                                    var methodInfo = propertyInfo.PropertyType.GetMethod("Add");
+                                    methodInfo.Invoke(newCollection, new [] { newObject });
+                                    i++;
+                                }
                             }
 
                             propertyInfo.SetValue(obj, newCollection, null);

@@ -7,6 +7,22 @@ namespace SimpleRest.Serialization.Tests
     public class AnnotationsTests
     {
         [Fact]
+        public void DigitAttribute_CountsOnlyDigits_WhateverSignSeparatorOrExponent()
+        {
+            var saved = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(new DigitAttribute(3).IsValid(-12.5m));
+                Assert.True(new DigitAttribute(21).IsValid(1E+20));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+            }
+        }
+
+        [Fact]
         public void Rules_AcceptPassingValues_AndRejectFailingValues()
         {
             // The digit rules read value.ToString() and look for '.', so pin the culture.

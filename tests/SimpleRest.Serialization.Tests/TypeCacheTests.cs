@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-// TypeCache keeps a process-wide, unsynchronized Hashtable: tests caching types from parallel
-// threads can fail with "Item has already been added", so the tests run one at a time.
+// The tests share the process-wide TypeCache and run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SimpleRest.Serialization.Tests
@@ -19,8 +18,27 @@ namespace SimpleRest.Serialization.Tests
         public List<SampleItem> Items { get; set; }
     }
 
+    public class SampleNode
+    {
+        public SampleNode Parent { get; set; }
+        public System.DayOfWeek Day { get; set; }
+        public int[] Codes { get; set; }
+        public string Label { get { return "fixed"; } }
+        public string this[int i] { get { return null; } set { } }
+    }
+
     public class TypeCacheTests
     {
+        [Fact]
+        public void GetHydratedSampleObject_FillsEnumAndArray_SkipsGetOnlyAndIndexer_StopsAtSelfType()
+        {
+            var sample = (SampleNode)TypeCache.GetHydratedSampleObject(typeof(SampleNode));
+
+            Assert.Null(sample.Parent);
+            Assert.Equal(System.DayOfWeek.Sunday, sample.Day);
+            Assert.Equal(new[] { int.MaxValue }, sample.Codes);
+        }
+
         [Fact]
         public void GetHydratedSampleObject_FillsNestedObjectAndAddsOneListItem()
         {

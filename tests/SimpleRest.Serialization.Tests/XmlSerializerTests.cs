@@ -20,8 +20,40 @@ namespace SimpleRest.Serialization.Tests
         public List<XmlLine> Lines { get; set; }
     }
 
+    public class XmlTagged
+    {
+        [XmlElement(Name = "Buyer", IsXmlAttribute = true)]
+        public string Customer { get; set; }
+        [XmlElement(IsXmlAttribute = true)]
+        public System.DayOfWeek Day { get; set; }
+        public int? Rank { get; set; }
+        public int? Level { get; set; }
+        public List<string> Tags { get; set; }
+        public List<int> Sizes { get; set; }
+    }
+
     public class XmlSerializerTests
     {
+        [Fact]
+        public void DeSerialize_ReadsNullsCustomNamesAndPrimitiveLists_AfterDeclaration()
+        {
+            var serializer = new XmlSerializer();
+            var xml = serializer.Serialize(new XmlTagged
+            {
+                Customer = "Ann", Day = System.DayOfWeek.Friday, Level = 2,
+                Tags = new List<string> { "a", "b" }, Sizes = new List<int> { 4 }
+            });
+
+            var back = serializer.DeSerialize<XmlTagged>("<?xml version=\"1.0\"?>\n" + xml);
+            Assert.Equal("Ann", back.Customer);
+            Assert.Equal(System.DayOfWeek.Friday, back.Day);
+            Assert.Null(back.Rank);
+            Assert.Equal(2, back.Level);
+            Assert.Equal(new[] { "a", "b" }, back.Tags);
+            Assert.Equal(new[] { 4 }, back.Sizes);
+            Assert.Contains("<Int32>5</Int32>", serializer.Serialize(new[] { 5 }));
+        }
+
         [Fact]
         public void Serialize_ThenDeSerialize_GivesValuesBack()
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 
 namespace DortaVel.SimpleRest.Serialization.Attributes.Annotations
 {
@@ -20,14 +21,20 @@ namespace DortaVel.SimpleRest.Serialization.Attributes.Annotations
 
 		public override bool IsValid(object value)
 		{
-			// Only the listed numeric types are accepted; any other type throws rather than
-			// failing validation.
+			// A null value passes, so an optional property that is not set is valid. Only the
+			// listed numeric types are accepted; any other type throws rather than failing
+			// validation.
+			if(value == null)
+				return true;
+
 			if(!ValidTypes.Contains(value.GetType()))
 				throw new ArgumentException("The value specified is not a valid type.");
 
-			// Every character of the text form except the decimal point is counted, so 12.34 gives
-			// 4 digits and 100 gives 3.
-			int foundNum = value.ToString().Replace(".", "").Length;
+			// Only the digits of the text form are counted, not a sign or the culture's decimal
+			// separator, so 12.34 and -12.34 give 4 digits and 100 gives 3. A float or double is
+			// written out without an exponent, so 1E+20 gives 21.
+			string text = value is float || value is double ? ((IFormattable)value).ToString("0." + new string('#', 340), CultureInfo.InvariantCulture) : value.ToString();
+			int foundNum = text.Count(char.IsDigit);
 
 			return foundNum == this.ExactNumberOfDigits;
 		}

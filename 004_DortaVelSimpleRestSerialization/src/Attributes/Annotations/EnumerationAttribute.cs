@@ -29,8 +29,11 @@ namespace DortaVel.SimpleRest.Serialization.Attributes.Annotations
 
 		public override bool IsValid(object value)
 		{
-			// Only strings are checked; other types, and null, throw instead of failing
-			// validation.
+			// A null value passes, so an optional property that is not set is valid. Only strings
+			// are checked; other types throw instead of failing validation.
+			if(value == null)
+				return true;
+
 			if(!(value is string))
 				throw new ArgumentException("Invalid type specified for EnumerationAttribute.");
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 
 namespace DortaVel.SimpleRest.Serialization.Attributes.Annotations
 {
@@ -23,8 +24,9 @@ namespace DortaVel.SimpleRest.Serialization.Attributes.Annotations
 			if(!ValidTypes.Contains(value.GetType()))
 				throw new ArgumentException("The value specified is not of the correct type to determine decimal digits.");
 
-			// Only '.' splits the text, so 3.14159 with a maximum of 2 fails, while 3.1 passes.
-			string[] portions = value.ToString().Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+			// The text is written in the invariant culture and only '.' splits it, so 3.14159 with
+			// a maximum of 2 fails, while 3.1 passes, whatever the server's culture.
+			string[] portions = string.Format(CultureInfo.InvariantCulture, "{0}", value).Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
 			string decimalPorition = portions.Length > 1 ? portions[1] : null;
 
 			// Whole numbers have no fraction part and always pass.

@@ -1,13 +1,14 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 
 namespace SimpleRest.Serialization.Attributes.Annotations
 {
     /// <summary>
-    /// Validates that a numeric property's text form has exactly the given number of characters
-    /// once dots are dropped; for example, 12.5 gives "125", which is 3 digits.
+    /// Validates that a numeric property's text form has exactly the given number of digits; for
+    /// example, 12.5 and -12.5 both have 3 digits.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
     public class DigitAttribute : ValidationAttribute
@@ -26,15 +27,22 @@ namespace SimpleRest.Serialization.Attributes.Annotations
 
         public override bool IsValid(object value)
         {
-            // A null value fails at GetType() before the type check, and a type outside the list
-            // throws instead of returning false.
+            // A null value passes, so an optional property that is not set is valid; a type outside
+            // the list throws instead of returning false.
+            if (value == null)
+            {
+                return true;
+            }
+
             if (!DigitAttribute.ValidTypes.Contains(value.GetType()))
             {
                 throw new ArgumentException("The value specified is not a valid type.");
             }
 
-            // A minus sign is not removed and counts toward the length, so -12 has length 3.
-            int i = value.ToString().Replace(".", "").Length; ;
+            // Only digits are counted, not a sign or the culture's decimal separator. A float or
+            // double is written out without an exponent, so 1E+20 has 21 digits.
+            var text = value is float || value is double ? ((IFormattable)value).ToString("0." + new string('#', 340), CultureInfo.InvariantCulture) : value.ToString();
+            int i = text.Count(char.IsDigit);
 
             return i == this.ExactNumberOfDigits;
         }
@@ -84,7 +92,13 @@ namespace SimpleRest.Serialization.Attributes.Annotations
 
         public override bool IsValid(object value)
         {
-            // Null and non-string values throw rather than returning false.
+            // A null value passes, so an optional property that is not set is valid; non-string
+            // values throw rather than returning false.
+            if (value == null)
+            {
+                return true;
+            }
+
             if (!(value is string)) 
             {
                 throw new ArgumentException("Invalid type specified for EnumerationAttribute.");
@@ -129,7 +143,9 @@ namespace SimpleRest.Serialization.Attributes.Annotations
                 throw new ArgumentException("The value specified is not of the correct type to determine decimal digits.");
             }
 
-            string s = value.ToString();
+            // The invariant culture writes '.' as the decimal separator whatever the server's
+            // culture.
+            string s = string.Format(CultureInfo.InvariantCulture, "{0}", value);
 
             // Splitting "3.25" gives "3" and "25", so the fraction is "25", which has length 2.
             var parts = s.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
