@@ -32,7 +32,7 @@ namespace SimpleRest.Serialization
                 // this branch.
                 if (TypeCache.PrimitiveTypes.Contains(prop.PropertyType))
                 {
-                    if (values.ContainsKey(prop.Name))
+                    if (prop.CanWrite && values.ContainsKey(prop.Name))
                     {
                         string nvp = values[prop.Name];
                         if (nvp != null)
@@ -44,7 +44,8 @@ namespace SimpleRest.Serialization
                             values.Remove(prop.Name);
                         }
                     }
-                    // Fields that are missing or null leave the property at its default value.
+                    // Fields that are missing or null leave the property at its default value, and
+                    // a property without a setter is left as it is.
                     continue;
                 }
                 else if (prop.PropertyType.GetInterface(typeof(IEnumerable).FullName) != null)
