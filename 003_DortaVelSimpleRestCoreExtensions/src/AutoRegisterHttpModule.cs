@@ -16,6 +16,7 @@ namespace DortaVel.SimpleRest.Core.Extensions
     public class AutoRegisterHttpModule : System.Web.IHttpModule
     {
         private static bool IsInitialized = false;
+        private static readonly object _initLock = new object();
 
         /// <summary>
         /// Attaches an empty handler so the event is never null when Init raises it.
@@ -31,23 +32,26 @@ namespace DortaVel.SimpleRest.Core.Extensions
 
         public void Init(HttpApplication context)
         {
-            // ASP.NET creates several HttpApplication instances, each calling Init; the static
-            // flag limits scanning to one pass. The check and set are not locked.
-            if(!IsInitialized)
+            // ASP.NET creates several HttpApplication instances, each calling Init, possibly at
+            // once; the static flag, checked and set under a lock, limits scanning to one pass.
+            lock (_initLock)
             {
-                IsInitialized = true;
+                if(!IsInitialized)
+                {
+                    IsInitialized = true;
 
-                Configuration configuration = null;
-                // The delegate takes the configuration by value, so a handler cannot replace it;
-                // the local stays null and the default is always used.
-                AutoRegistrationInitialization(configuration);
-                if (configuration == null)
-                    configuration = ConfigurationFactory.DefaultConfiguration;
+                    Configuration configuration = null;
+                    // The delegate takes the configuration by reference, so a handler may supply
+                    // its own; if none does, the default is used.
+                    AutoRegistrationInitialization(ref configuration);
+                    if (configuration == null)
+                        configuration = ConfigurationFactory.DefaultConfiguration;
 
-                // Only assemblies already loaded at this point are scanned; later ones need the
-                // folder watcher or another scan.
-                Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(d => !d.FullName.StartsWith("System") && !d.FullName.StartsWith("Microsoft")).ToArray();
-                ServiceDiscoveryFactory.ScanAndRegisterServices(configuration, assemblies);
+                    // Only assemblies already loaded at this point are scanned; later ones need the
+                    // folder watcher or another scan.
+                    Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(d => !d.FullName.StartsWith("System") && !d.FullName.StartsWith("Microsoft")).ToArray();
+                    ServiceDiscoveryFactory.ScanAndRegisterServices(configuration, assemblies);
+                }
             }
         }
 
@@ -55,11 +59,11 @@ namespace DortaVel.SimpleRest.Core.Extensions
 
         public static event AutoRegistrationEventHandler AutoRegistrationInitialization;
 
-        private static void AutoRegisterHttpHandler_AutoRegistrationInitialization(Configuration configuration)
+        private static void AutoRegisterHttpHandler_AutoRegistrationInitialization(ref Configuration configuration)
         {
             
         }
     }
 
-    public delegate void AutoRegistrationEventHandler(Configuration configuration);
+    public delegate void AutoRegistrationEventHandler(ref Configuration configuration);
 }

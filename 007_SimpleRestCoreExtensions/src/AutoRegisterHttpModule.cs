@@ -18,7 +18,8 @@ namespace SimpleRest.Core.Extensions
 
         #region Initialization
         private static bool IsInitialized = false;
-        private static void AutoRegisterHttpHandler_AutoRegistrationInitialization(Configuration configuration)
+        private static readonly object _initLock = new object();
+        private static void AutoRegisterHttpHandler_AutoRegistrationInitialization(ref Configuration configuration)
         {
 
         }
@@ -68,23 +69,26 @@ namespace SimpleRest.Core.Extensions
 
         public void Init(HttpApplication context)
         {
-            // ASP.NET creates several module instances per application, so the static flag keeps
-            // scanning to the first Init.
-            if (IsInitialized == false)
+            // ASP.NET creates several module instances per application, possibly at once, so the
+            // static flag, checked and set under a lock, keeps scanning to the first Init.
+            lock (_initLock)
             {
-                IsInitialized = true;
-                Configuration configuration = null;
-                // The local is passed by value, so handlers cannot replace it and the default
-                // configuration below is always used.
-                AutoRegistrationInitializationEvent(configuration);
-                if (configuration == null)
+                if (IsInitialized == false)
                 {
-                    configuration = ConfigurationFactory.CreateConfiguration();
+                    IsInitialized = true;
+                    Configuration configuration = null;
+                    // Handlers get the local by reference; one may supply its own configuration,
+                    // else the default below is used.
+                    AutoRegistrationInitializationEvent(ref configuration);
+                    if (configuration == null)
+                    {
+                        configuration = ConfigurationFactory.CreateConfiguration();
+                    }
+                    // Assemblies whose full name starts with "System" or "Microsoft" are skipped; only
+                    // assemblies already loaded are scanned.
+                    var assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(d => !d.FullName.StartsWith("System") && !d.FullName.StartsWith("Microsoft")).ToArray();
+                    ServiceDiscoveryFactory.ScanAndRegisterServices(configuration, assemblies);
                 }
-                // Assemblies whose full name starts with "System" or "Microsoft" are skipped; only
-                // assemblies already loaded are scanned.
-                var assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(d => !d.FullName.StartsWith("System") && !d.FullName.StartsWith("Microsoft")).ToArray();
-                ServiceDiscoveryFactory.ScanAndRegisterServices(configuration, assemblies);
             }
         }
     }

@@ -3,7 +3,7 @@ using SimpleRest.Core.Extensions.Routes;
 
 namespace SimpleRest.Core.Extensions
 {
-    public delegate void AutoRegistrationEventHandler(Configuration configuration);
+    public delegate void AutoRegistrationEventHandler(ref Configuration configuration);
 
     /// <summary>
     /// Allows for the overriding of default generated Options information

@@ -27,6 +27,15 @@ namespace SimpleRest.Core.Extensions.Tests
             module.Init(null);
             return RouteUtility.GetRegisteredServices().Select(s => s.ServiceType.FullName + "|" + s.Configuration.GetType().Name).ToArray();
         }
+
+        public bool InitWithSuppliedConfiguration()
+        {
+            RouteUtility.IsNativeRouteRegistrationEnabled = false;
+            var supplied = ConfigurationFactory.CreateConfiguration();
+            AutoRegisterHttpModule.AutoRegistrationInitialization += (ref Configuration configuration) => configuration = supplied;
+            new AutoRegisterHttpModule().Init(null);
+            return RouteUtility.GetRegisteredServices().Single(s => s.ServiceType == typeof(AutoRegisteredService)).Configuration == supplied;
+        }
     }
 
     public class AutoRegisterHttpModuleTests
@@ -40,6 +49,21 @@ namespace SimpleRest.Core.Extensions.Tests
                 var runner = (ModuleRunner)domain.CreateInstanceAndUnwrap(typeof(ModuleRunner).Assembly.FullName, typeof(ModuleRunner).FullName);
                 var registered = runner.InitAndListRegisteredTypes();
                 Assert.Single(registered, typeof(AutoRegisteredService).FullName + "|" + nameof(ExtendedConfiguration));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        [Fact]
+        public void Init_UsesTheConfigurationThatASubscriberSupplies()
+        {
+            var domain = AppDomain.CreateDomain("autoregistersupplied", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                var runner = (ModuleRunner)domain.CreateInstanceAndUnwrap(typeof(ModuleRunner).Assembly.FullName, typeof(ModuleRunner).FullName);
+                Assert.True(runner.InitWithSuppliedConfiguration());
             }
             finally
             {

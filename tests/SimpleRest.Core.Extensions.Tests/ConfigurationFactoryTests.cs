@@ -29,6 +29,18 @@ namespace SimpleRest.Core.Extensions.Tests
         public Item Get(string id) { return null; }
     }
 
+    [Service("cfgfail")]
+    public class CfgFailService
+    {
+        [WebGet(UriTemplate = "bag")]
+        public System.Collections.Generic.Dictionary<string, string> Bag() { return null; }
+    }
+
+    public class FailingRouteHandler : IRouteHandler
+    {
+        public IHttpHandler GetHttpHandler(RequestContext requestContext) { throw new System.InvalidOperationException(); }
+    }
+
     /// <summary>Just what route matching and the route handlers read: the verb.</summary>
     public class VerbContext : HttpContextBase
     {
@@ -85,6 +97,46 @@ namespace SimpleRest.Core.Extensions.Tests
             Assert.IsType<OperationHttpHandler>(Handler("cfgon/items/5.XSD", "POST"));
             Assert.IsType<SampleResponseHttpHandler>(Handler("cfgon/items/5.SAMPLE", "GET"));
             Assert.IsType<OperationHttpHandler>(Handler("cfgon/items/5.SAMPLE", "POST"));
+        }
+
+        private static HttpContext Context(string url, string verb, System.IO.StringWriter output = null)
+        {
+            var request = new HttpRequest("", "http://localhost/" + url, "") { RequestType = verb };
+            return new HttpContext(request, new HttpResponse(output ?? new System.IO.StringWriter()));
+        }
+
+        [Fact]
+        public void FailuresAndUnknownUrls_AnswerAnErrorStatus()
+        {
+            var errors = new System.Collections.Generic.List<System.Exception>();
+            var configuration = ConfigurationFactory.CreateConfiguration();
+            configuration.ErrorHandler = e => errors.Add(e.Exception);
+            ServiceDiscoveryFactory.RegisterService(typeof(CfgFailService), configuration);
+            RouteUtility.Routes.Add(new Route("cfgfail/broken", new FailingRouteHandler()));
+
+            System.Func<string, int> send = url =>
+            {
+                var context = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", System.AppDomain.CurrentDomain.BaseDirectory, url, "", new System.IO.StringWriter()));
+                new Handlers.RouteHandler().ProcessRequest(context);
+                return context.Response.StatusCode;
+            };
+            Assert.Equal(500, send("cfgfail/bag.XSD"));
+            Assert.Single(errors);
+            Assert.Equal(500, send("cfgfail/broken"));
+            Assert.Equal(404, send("cfgfail/none"));
+        }
+
+        [Fact]
+        public void Options_WithAPlainConfiguration_DescribeTheService()
+        {
+            var configuration = new Configuration();
+            configuration.MediaTypeFormatters.Add(new Media.XmlMediaTypeFormatter());
+            var output = new System.IO.StringWriter();
+            var context = Context("cfgon", "OPTIONS", output);
+            var requestContext = new RequestContext(new HttpContextWrapper(context), RouteUtility.GetRouteData("cfgon", "OPTIONS"));
+            new DescriptionHttpHandler(new Pipeline(typeof(CfgOnService)), configuration, requestContext).ProcessRequest(context);
+            Assert.Equal(200, context.Response.StatusCode);
+            Assert.Contains("<BaseUri>/cfgon/items/{id}</BaseUri>", output.ToString());
         }
 
         [Fact]

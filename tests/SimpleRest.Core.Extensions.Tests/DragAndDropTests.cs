@@ -63,5 +63,16 @@ namespace SimpleRest.Core.Extensions.Tests
                 Directory.Delete(root, true);
             }
         }
+
+        [Fact]
+        public void CreatedFileThatIsNoAssembly_IsSkippedWithoutThrowing()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "not an assembly");
+            var created = typeof(FileSystemWatcherUtility).GetMethod("Watcher_Created", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            // The watcher calls this on a thread-pool thread, where an exception would end the process.
+            created.Invoke(null, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Created, Path.GetDirectoryName(file), Path.GetFileName(file)) });
+            File.Delete(file);
+        }
     }
 }

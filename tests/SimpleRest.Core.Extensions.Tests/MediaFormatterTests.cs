@@ -73,6 +73,9 @@ namespace SimpleRest.Core.Extensions.Tests
             var item = (Item)formatter.DeSerialize(body, typeof(Item));
             Assert.Equal("a b&c", item.Name);
             Assert.Equal(3, item.Count);
+            // A repeated field, as a checkbox group sends, keeps every value.
+            item = (Item)formatter.DeSerialize(new MemoryStream(Encoding.UTF8.GetBytes("Name=a&Name=b")), typeof(Item));
+            Assert.Equal("a,b", item.Name);
 
             Assert.True(formatter.CanDeserialize(typeof(Item)));
             Assert.False(formatter.CanSerialize(typeof(Item)));

@@ -104,8 +104,9 @@ namespace SimpleRest.Core.Extensions.Documentation
                 foreach (var operation in operations)
                 {
                     // Compares the path without its query string, case-insensitively. Example:
-                    // "users?id={id}" and "/Users" share one resource.
-                    if (prevUriTemplate.Split('?')[0].Trim('/').ToLower() != operation.UriTemplate.Split('?')[0].Trim('/').ToLower())
+                    // "users?id={id}" and "/Users" share one resource. The first operation always
+                    // starts one, even at the empty root path.
+                    if (resource == null || prevUriTemplate.Split('?')[0].Trim('/').ToLower() != operation.UriTemplate.Split('?')[0].Trim('/').ToLower())
                     {
                         if (resource != null)
                         {
@@ -159,9 +160,11 @@ namespace SimpleRest.Core.Extensions.Documentation
                     // the next pass.
                     prevUriTemplate = operation.UriTemplate;
                 }
-                // Adds the last resource of each type. When a type has no operations this adds
-                // null.
-                resources.Add(resource);
+                // Adds the last resource of each type; a type with no operations adds none.
+                if (resource != null)
+                {
+                    resources.Add(resource);
+                }
                 // Reassigned on every pass to the same list, so all types share one resource list.
                 doc.Resources = resources;
             }

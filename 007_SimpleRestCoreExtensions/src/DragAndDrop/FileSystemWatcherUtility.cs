@@ -51,20 +51,27 @@ namespace SimpleRest.Core.Extensions.DragAndDrop
         private static void Watcher_Created(object sender, FileSystemEventArgs e)
         {
             // Runs on a thread-pool thread. The file may still be being written when Created
-            // fires, so loading can fail, and an exception here is not caught. LoadFile locks the
-            // file for the life of the AppDomain.
-            Assembly newAssembly = Assembly.LoadFile(e.FullPath);
-            var list = RestBootstrapperUtility.GetAllRestBootstrappers(new Assembly[] { newAssembly });
-            
-            // An assembly holding HttpApplication types is initialized through those; otherwise
-            // its services are registered with the default configuration.
-            if (list.Count > 0)
+            // fires, so loading can fail; a file that fails to load or register is skipped, since
+            // an exception left uncaught here would end the process. LoadFile locks the file for
+            // the life of the AppDomain.
+            try
             {
-                RestBootstrapperUtility.InitializeAllRestBootstrappers(list.ToArray());
+                Assembly newAssembly = Assembly.LoadFile(e.FullPath);
+                var list = RestBootstrapperUtility.GetAllRestBootstrappers(new Assembly[] { newAssembly });
+
+                // An assembly holding HttpApplication types is initialized through those; otherwise
+                // its services are registered with the default configuration.
+                if (list.Count > 0)
+                {
+                    RestBootstrapperUtility.InitializeAllRestBootstrappers(list.ToArray());
+                }
+                else
+                {
+                    ServiceDiscoveryFactory.ScanAndRegisterServices(ConfigurationFactory.CreateConfiguration(), new Assembly[] { newAssembly });
+                }
             }
-            else
+            catch (Exception)
             {
-                ServiceDiscoveryFactory.ScanAndRegisterServices(ConfigurationFactory.CreateConfiguration(), new Assembly[] { newAssembly });
             }
         }
 

@@ -1,5 +1,6 @@
 using re = System.Web.Routing;
 using System.Web;
+using SimpleRest.Core.Exceptions;
 using SimpleRest.Core.Routing;
 using SimpleRest.Core.Extensions.Routes;
 
@@ -36,14 +37,26 @@ namespace SimpleRest.Core.Extensions.Handlers
                     if (handler != null)
                     {
                         handler.ProcessRequest(context);
-                        // Response.End throws ThreadAbortException; the empty catch below swallows
-                        // it along with any other error.
+                        // Response.End may throw ThreadAbortException, which the first catch below
+                        // lets end the request.
                         context.Response.End();
                     }
                 }
+                else
+                {
+                    // No route takes this URL and verb.
+                    context.Response.StatusCode = 404;
+                }
             }
-            catch(System.Exception)
+            catch(System.Threading.ThreadAbortException)
             {
+            }
+            catch(System.Exception x)
+            {
+                // Any other error answers as an operation's would: a web exception's own status,
+                // else 500, with no partly written body.
+                context.Response.Clear();
+                context.Response.StatusCode = x is WebExceptionBase ? (int)(x as WebExceptionBase).StatusCode : 500;
             }
         }
     }

@@ -1,4 +1,5 @@
 using SimpleRest.Core.Extensions.Documentation;
+using SimpleRest.Core.Extensions.DragAndDrop;
 using SimpleRest.Core.Extensions.Exceptions;
 using SimpleRest.Serialization;
 using System;
@@ -28,12 +29,8 @@ namespace SimpleRest.Core.Extensions.Media
         public object DeSerialize(Stream stream, Type type)
         {
             var inputStream = stream;
-            // Reads the whole body in one call; Convert.ToInt32 throws for streams over 2 GB, and
-            // a short Read leaves zero bytes.
-            var inputStreamLength = Convert.ToInt32(inputStream.Length);
-            byte[] inputByteArray = new byte[inputStreamLength];
-
-            inputStream.Read(inputByteArray, 0, inputStreamLength);
+            // Reads the whole body from its start, however many Read calls that takes.
+            byte[] inputByteArray = FileSystemWatcherUtility.ReadToEnd(inputStream);
 
             Dictionary<string, string> parsedQueryString = new Dictionary<string, string>();
             var inputString = Encoding.UTF8.GetString(inputByteArray);
@@ -51,9 +48,9 @@ namespace SimpleRest.Core.Extensions.Media
                     right = HttpUtility.UrlDecode(key[1]);
                 }
 
-                // A repeated key throws ArgumentException. An empty body gives one empty key with
-                // an empty value.
-                parsedQueryString.Add(left, right);
+                // A repeated key, as multi-select lists and checkbox groups send, keeps every value
+                // joined with commas. An empty body gives one empty key with an empty value.
+                parsedQueryString[left] = parsedQueryString.ContainsKey(left) ? parsedQueryString[left] + "," + right : right;
             }
 
             return _serializer.DeSerialize(type, parsedQueryString);

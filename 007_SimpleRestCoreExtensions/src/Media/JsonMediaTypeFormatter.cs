@@ -76,12 +76,8 @@ namespace SimpleRest.Core.Extensions.Media
 
             Stream itemStream = stream;
 
-            // Convert.ToInt32 throws OverflowException for a body longer than int.MaxValue bytes.
-            // Reading starts at the stream's current position.
-            var itemBits = Convert.ToInt32(itemStream.Length);
-            var itemBytes = new byte[itemBits];
-
-            itemStream.Read(itemBytes, 0, itemBits);
+            // Reads the whole body from its start, however many Read calls that takes.
+            var itemBytes = ReadToEnd(itemStream);
 
             if (itemBytes.Length == 0)
             {

@@ -63,8 +63,8 @@ namespace SimpleRest.Core.Extensions.Routes
                 var description = (object) null;
                 try
                 {
-                    // Only an ExtendedConfiguration builds a description. For any other
-                    // Configuration, description stays null and null is serialized.
+                    // Only an ExtendedConfiguration may supply its own description handler. Any other
+                    // Configuration gets the generated options.
                     if (Configuration is ExtendedConfiguration)
                     {
 
@@ -92,12 +92,16 @@ namespace SimpleRest.Core.Extensions.Routes
                             }
                         }
                     }
+                    else
+                    {
+                        description = Documentation.DocumentationUtility.GetOptions(OperationPipeline.ServiceType, Configuration);
+                    }
                 }
                 catch (Exception err)
                 {
-                    // A failure while building the description goes to ErrorHandler and does not
-                    // fail the request. Whatever description holds, possibly null, is still
-                    // serialized.
+                    // A failure while building the description goes to ErrorHandler and fails the
+                    // request with a 500 below; whatever is written meanwhile is cleared there.
+                    isValid = false;
                     Configuration.ErrorHandler(new ErrorHandlerEventArgs(err, OperationPipeline.ServiceType,
                                                                             httpRequest, httpResponse));
                 }

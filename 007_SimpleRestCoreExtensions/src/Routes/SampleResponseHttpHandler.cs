@@ -101,15 +101,19 @@ namespace SimpleRest.Core.Extensions.Routes
                 }
                 catch (Exception err)
                 {
-                    // A serialization failure goes to ErrorHandler with a fresh response message,
-                    // and the status below stays 200.
-                    HttpResponseMessage httpResponseMessage = new HttpResponseMessage();
+                    // A hydration or serialization failure answers 500; ErrorHandler gets this
+                    // request's response message, and the Content it sets is written.
+                    httpResponse.StatusCode = HttpStatusCode.InternalServerError;
                     Configuration.ErrorHandler(new ErrorHandlerEventArgs(err, ServiceType,
                                                                             new HttpRequestMessage(RequestContext),
-                                                                            httpResponseMessage));
+                                                                            httpResponse));
+                    if (httpResponse.Content != null)
+                    {
+                        context.Response.Write(Encoding.UTF8.GetString(ReadToEnd(mediaTypeFormatter.Serialize(httpResponse.Content))));
+                    }
                 }
 
-                context.Response.StatusCode = 200;
+                context.Response.StatusCode = (int)httpResponse.StatusCode;
             }
             else if (!canProcess)
             {

@@ -81,9 +81,12 @@ namespace SimpleRest.Core.Extensions.Routes
                 context.Response.Write(xsd);
 
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                // Reported like a failed operation: 500, and the error handler may set the body.
                 isValid = false;
+                httpResponse.StatusCode = HttpStatusCode.InternalServerError;
+                Configuration.ErrorHandler(new ErrorHandlerEventArgs(err, OperationPipeline.ServiceType, httpRequest, httpResponse));
             }
             finally
             {
@@ -92,10 +95,17 @@ namespace SimpleRest.Core.Extensions.Routes
             }
 
             // The formatter is looked up only here, on failure, to format whatever Content the
-            // response handlers set. Clear first drops any partly written schema.
+            // error and response handlers set; with none, the error goes out with an empty body.
+            // Clear first drops any partly written schema.
             if (!isValid)
             {
                 context.Response.Clear();
+                context.Response.StatusCode = (int)httpResponse.StatusCode;
+                if (httpResponse.Content == null)
+                {
+                    context.Response.End();
+                    return;
+                }
 
                 mediaTypeFormatter = Pipeline.GetResponseMediaTypeFormatter(new HttpRequestMessage(RequestContext), Configuration);
 
