@@ -35,16 +35,17 @@ namespace SimpleRest.Serialization
             { typeof(string), "string" },
             { typeof(decimal), "decimal" },
             { typeof(int), "integer" },
-            { typeof(bool), "bool" },
+            { typeof(bool), "boolean" },
             { typeof(DateTime), "dateTime" },
             { typeof(long), "long" },
             { typeof(short), "short" },
             { typeof(ushort), "unsignedShort" },
             { typeof(uint), "unsignedInt" },
             { typeof(ulong), "unsignedLong" },
-            { typeof(byte), "byte" },
+            { typeof(byte), "unsignedByte" },
             { typeof(TimeSpan), "duration" },
-            { typeof(double), "double" }
+            { typeof(double), "double" },
+            { typeof(float), "float" }
         };
 
         /// <summary>
@@ -70,8 +71,8 @@ namespace SimpleRest.Serialization
 
         /// <summary>
         /// Returns an empty string for null and primitive types. A collection type is described by
-        /// its element type, taken from its own generic argument or else from its base type's, so
-        /// List&lt;Order&gt; is described as Order.
+        /// its element type, taken from its own generic argument, an array's element type or else
+        /// from its base type's, so List&lt;Order&gt; is described as Order.
         /// </summary>
         private string Serialize(Type obj, bool includeRootschema, Hashtable registeredTypes)
         {
@@ -102,7 +103,7 @@ namespace SimpleRest.Serialization
 
                 if (genericType == null)
                 {
-                    genericType = obj.BaseType.GetGenericArguments()[0];
+                    genericType = obj.IsArray ? obj.GetElementType() : obj.BaseType.GetGenericArguments().FirstOrDefault();
                 }
 
                 if (genericType == null)
@@ -181,7 +182,7 @@ namespace SimpleRest.Serialization
 
                     if (genericType == null)
                     {
-                        genericType = obj.BaseType.GetGenericArguments()[0];
+                        genericType = obj.IsArray ? obj.GetElementType() : obj.BaseType.GetGenericArguments().FirstOrDefault();
                     }
 
 
@@ -305,15 +306,17 @@ namespace SimpleRest.Serialization
                     propName = propNameAttribute.Name;
                 }
 
-                // Is this an enum?
-                if (propertyInfo.PropertyType.IsEnum)
+                // Is this an enum? A nullable enum is described by its enum type.
+                var enumType = Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
+
+                if (enumType.IsEnum)
                 {
-                    // Each enum type's simple type is written once, the first time a property of
-                    // that type is seen.
-                    if (!registeredTypes.ContainsKey(propertyInfo.PropertyType))
+                    // Each enum type's simple type is written once, under the enum's name, the
+                    // first time a property of that type is seen.
+                    if (!registeredTypes.ContainsKey(enumType))
                     {
-                        tracker.Insert(tracker.Length, this.GetEnumXsdXmlComplexType(propertyInfo.PropertyType, propName, propName));
-                        registeredTypes.Add(propertyInfo.PropertyType, propName);
+                        tracker.Insert(tracker.Length, this.GetEnumXsdXmlComplexType(enumType, enumType.Name, enumType.Name));
+                        registeredTypes.Add(enumType, enumType.Name);
                     }
 
                     builder.Append("<xs:element minOccurs=\"0\" maxOccurs=\"1\" name=\"").Append(propName).Append("\" type=\"").Append(GetTypeName(propertyInfo.PropertyType)).Append("\" />");
@@ -391,15 +394,15 @@ namespace SimpleRest.Serialization
 
                     if (listType.IsEnum)
                     {
-                        // This check matches the registered name, not the enum type.
-                        if (!registeredTypes.ContainsValue(listType.Name))
+                        if (!registeredTypes.ContainsKey(listType))
                         {
                             tracker.Insert(tracker.Length, GetEnumXsdXmlComplexType(listType, listType.Name, listType.Name));
+                            registeredTypes.Add(listType, listType.Name);
                         }
 
                         if (!registeredTypes.ContainsKey(propertyInfo.PropertyType))
                         {
-                            tracker.Insert(tracker.Length, GetBasicComplexType(rootName, rootName, rootName, true));
+                            tracker.Insert(tracker.Length, GetBasicComplexType(rootName, listType.Name, listType.Name, true));
                             registeredTypes.Add(propertyInfo.PropertyType, rootName);
                         }
 

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
+using System.Xml.Schema;
+using SimpleRest.Serialization.Xsd;
 using Xunit;
 
 namespace SimpleRest.Serialization.Tests
@@ -17,8 +21,47 @@ namespace SimpleRest.Serialization.Tests
         public List<string> Tags { get; set; }
     }
 
+    public class XsdOrder
+    {
+        public bool Paid { get; set; }
+        public XsdColor Shade { get; set; }
+        public XsdColor? Tint { get; set; }
+        public List<XsdColor> Colors { get; set; }
+    }
+
     public class XsdSerializerTests
     {
+        private static XmlSchemaSet Compile(string xsd)
+        {
+            var set = new XmlSchemaSet();
+            set.Add(null, XmlReader.Create(new StringReader(xsd)));
+            set.Compile();
+            return set;
+        }
+
+        [Fact]
+        public void Serialize_BoolAndEnums_GiveASchemaThatCompiles()
+        {
+            var set = Compile(new XsdSerializer().Serialize(typeof(XsdOrder)));
+
+            var colors = (XmlSchemaComplexType)set.GlobalTypes[new XmlQualifiedName("ArrayOfXsdColor")];
+            var item = (XmlSchemaElement)((XmlSchemaSequence)colors.Particle).Items[0];
+            Assert.Equal("XsdColor", item.SchemaTypeName.Name);
+        }
+
+        [Fact]
+        public void XsdObjects_ToString_WriteSchemaText()
+        {
+            var complexType = new ComplexType { Elements = new[] { new Element { Name = "Sku", Type = "xs:string", MaximumOccurances = 1 } } };
+            var root = new RootElement { Name = "Order", Elements = new[] { new ChildElement { Name = "Paid", Type = typeof(bool) } } };
+            var schema = "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"Line\">" + complexType + "</xs:element>" + root + "</xs:schema>";
+
+            var set = Compile(schema);
+
+            var sku = (XmlSchemaElement)((XmlSchemaSequence)((XmlSchemaComplexType)((XmlSchemaElement)set.GlobalElements[new XmlQualifiedName("Line")]).SchemaType).Particle).Items[0];
+            Assert.Equal("string", sku.SchemaTypeName.Name);
+        }
+
         [Fact]
         public void Serialize_Formatted_DescribesEachPropertyKind()
         {

@@ -5,8 +5,8 @@ namespace SimpleRest.Serialization.Xsd
     using System.Text;
 
     /// <summary>
-    /// Holds a complex type's element list. ToString writes the opening complexType and sequence
-    /// tags, then each element on its own line.
+    /// Holds a complex type's element list. ToString writes the complexType and sequence tags
+    /// around each element on its own line.
     /// </summary>
     public class ComplexType 
     {
@@ -54,6 +54,9 @@ namespace SimpleRest.Serialization.Xsd
                 }
             }
 
+            builder.Append("</").Append(this.DefaultXmlNamespace).Append(":sequence>\n");
+            builder.Append("</").Append(this.DefaultXmlNamespace).Append(":complexType>\n");
+
             return builder.ToString();
         }
     }
@@ -89,13 +92,13 @@ namespace SimpleRest.Serialization.Xsd
             set;
         }
 
-        private string Type
+        public string Type
         {
             get;
             set;
         }
 
-        private bool IsNullable
+        public bool IsNullable
         {
             get;
             set;
@@ -134,11 +137,11 @@ namespace SimpleRest.Serialization.Xsd
             
             if (IsNullable)
             {
-                builder.Append(" nillable=\"").Append(IsNullable.ToString()).Append("\"");
+                builder.Append(" nillable=\"true\"");
             }
             
-            builder.Append(" name=\"").Append(Name).Append("\"\\n");
-            builder.Append("</").Append(DefaultXmlNamespace).Append(">");
+            builder.Append(" name=\"").Append(Name).Append("\" type=\"").Append(Type).Append("\">\n");
+            builder.Append("</").Append(DefaultXmlNamespace).Append(":element>");
 
             return builder.ToString();
         }
@@ -188,9 +191,9 @@ namespace SimpleRest.Serialization.Xsd
 
             var builder = new StringBuilder();
 
-            builder.Append("<").Append(XmlNamespace).Append(":element name=\"").Append(Name).Append("\">\\n");
-            builder.Append("<").Append(XmlNamespace).Append(":complexType>\\n");
-            builder.Append("<").Append(XmlNamespace).Append(":sequence>\\n");
+            builder.Append("<").Append(XmlNamespace).Append(":element name=\"").Append(Name).Append("\">\n");
+            builder.Append("<").Append(XmlNamespace).Append(":complexType>\n");
+            builder.Append("<").Append(XmlNamespace).Append(":sequence>\n");
             
             if (Elements != null)
             {
@@ -209,10 +212,11 @@ namespace SimpleRest.Serialization.Xsd
                         }
 
                         // Reference types and Nullable<T> are written as nillable, but plain value
-                        // types are not. So int gives "False", while int? and string give "True".
+                        // types are not. So int gives "false", while int? and string give "true".
+                        // Built-in schema types take the namespace prefix.
                         var isNullable = (elem.Type.IsValueType && Nullable.GetUnderlyingType(elem.Type) == null) ? false : true;
-                        var typeName = XsdSerializer.GetTypeName(elem.Type);
-                        builder.Append("<").Append(XmlNamespace).Append(":element minOccurs=\"").Append(elem.MinimumOccurrences.ToString()).Append("\" name=\"").Append(elem.Name).Append("\" nillable=\"").Append(isNullable.ToString()).Append("\" type=\"").Append(typeName).Append("\"/>\\n");
+                        var typeName = (XsdSerializer.XsdTypeMapping.ContainsKey(Nullable.GetUnderlyingType(elem.Type) ?? elem.Type) ? XmlNamespace + ":" : "") + XsdSerializer.GetTypeName(elem.Type);
+                        builder.Append("<").Append(XmlNamespace).Append(":element minOccurs=\"").Append(elem.MinimumOccurrences.ToString()).Append("\" name=\"").Append(elem.Name).Append("\" nillable=\"").Append(isNullable ? "true" : "false").Append("\" type=\"").Append(typeName).Append("\"/>\n");
                     }
                 }
             }
