@@ -24,6 +24,8 @@ namespace SimpleRest.WebTest.Tests
             var page = Site.Client.GetStringAsync("/WebForm1.aspx").Result;
             Assert.Contains("/v1/reviews", page);
             Assert.DoesNotContain("Discovery Error", page);
+            var script = WebUtility.HtmlDecode(Regex.Match(page, "<script src=\"(/WebResource.axd[^\"]+)\"").Groups[1].Value);
+            Assert.Equal(HttpStatusCode.OK, Site.Send(HttpMethod.Get, script).StatusCode);
 
             var fields = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]+\" value=\"([^\"]*)\"").Cast<Match>()
                 .ToDictionary(d => d.Groups[1].Value, d => WebUtility.HtmlDecode(d.Groups[2].Value));
@@ -54,7 +56,7 @@ namespace SimpleRest.WebTest.Tests
             Thread.Sleep(2000);
             Drop(Path.Combine(example, "DragAndDropExample.dll"));
 
-            // Until the watcher has registered the service, no route answers and the body is empty.
+            // Until the watcher has registered the service, no route answers (404, an empty body).
             var body = "";
             for (var i = 0; i < 40 && body == ""; i++)
             {
