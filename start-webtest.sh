@@ -5,9 +5,9 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 port="${PORT:-8080}"
-site="$(pwd)/010_SimpleRestWebTest"
+site="$(pwd)/SimpleRest.WebTest"
 
-dotnet build 010_SimpleRestWebTest/SimpleRest.WebTest.csproj -nologo -v q
+dotnet build SimpleRest.WebTest/SimpleRest.WebTest.csproj -nologo -v q
 
 run="$(mktemp -d /tmp/simplerest-webtest.XXXXXX)"
 socket="$run/fastcgi.sock"

@@ -64,7 +64,7 @@ namespace SimpleRest.WebTest.Tests
         {
             get
             {
-                var folder = Path.Combine(Root, "010_SimpleRestWebTest", "RegisteredServices");
+                var folder = Path.Combine(Root, "SimpleRest.WebTest", "RegisteredServices");
                 Directory.CreateDirectory(folder);
                 return folder;
             }
