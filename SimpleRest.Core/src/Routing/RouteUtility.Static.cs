@@ -277,16 +277,16 @@ namespace SimpleRest.Core.Routing
             {
                 if (!ServiceInstances.ContainsKey(service))
                 {
-                    var servicelol = createInstanceHandler(service);
+                    var instance = createInstanceHandler(service);
                     if (service.IsServiceExtension())
                     {
-                        if ((servicelol as ServiceBase)._isReusable)
+                        if ((instance as ServiceBase)._isReusable)
                         {
-                            ServiceInstances.Add(service, servicelol);
+                            ServiceInstances.Add(service, instance);
                         }
                     }
 
-                    return servicelol;
+                    return instance;
                 }
                 else
                     return ServiceInstances[service];
