@@ -175,18 +175,18 @@ namespace SimpleRest.Core.Routing
                 return null;
 
             var attrs = method.GetCustomAttributes(false);
-            IWebInvokeAttribute o = null;
+            IWebInvokeAttribute invoke = null;
 
             foreach (var attr in attrs)
             {
                 if (attr is IWebInvokeAttribute)
                 {
-                    o = attr as IWebInvokeAttribute;
+                    invoke = attr as IWebInvokeAttribute;
                     break;
                 }
             }
 
-            if (o == null)
+            if (invoke == null)
                 return null;
 
             lock (_cacheLock)
@@ -199,7 +199,7 @@ namespace SimpleRest.Core.Routing
                         bool queryString = false;
 
                         // Split out the route and querystring
-                        string[] routeComponents = (o.UriTemplate ?? "").Split(new char[] { '?' });
+                        string[] routeComponents = (invoke.UriTemplate ?? "").Split(new char[] { '?' });
                         string routeUri = "";
                         string routeQuery = "";
 
@@ -226,7 +226,7 @@ namespace SimpleRest.Core.Routing
 
                     // Keeps the query part. Base "api/v1" with template "orders/{id}?q={q}" gives
                     // "api/v1/orders/{id}?q={q}", where id comes from the path and q from the query.
-                    Operation op = new Operation(method.Name, method.ReturnType, routeUriBase + "/" + o.UriTemplate, method, o.Method, parameters);
+                    Operation op = new Operation(method.Name, method.ReturnType, routeUriBase + "/" + invoke.UriTemplate, method, invoke.Method, parameters);
 
                     MethodOperations[method] = op;
                 }
