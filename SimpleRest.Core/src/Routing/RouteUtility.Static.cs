@@ -152,9 +152,9 @@ namespace SimpleRest.Core.Routing
         /// <summary>
         /// Returns "" instead of throwing when the method has no IWebInvokeAttribute.
         /// </summary>
-        public static string GetHttpMethod(MethodInfo type)
+        public static string GetHttpMethod(MethodInfo method)
         {
-            foreach (var attr in type.GetCustomAttributes(false))
+            foreach (var attr in method.GetCustomAttributes(false))
             {
                 if (attr is IWebInvokeAttribute)
                 {
