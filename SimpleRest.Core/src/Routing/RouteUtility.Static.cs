@@ -89,8 +89,7 @@ namespace SimpleRest.Core.Routing
             {
                 if (attr is ServiceAttribute)
                 {
-                    ServiceAttribute a = attr as ServiceAttribute;
-                    return a.GetVersionServiceRoot().TrimEnd(new char[] { '/', '\\' });
+                    return (attr as ServiceAttribute).GetVersionServiceRoot().TrimEnd(new char[] { '/', '\\' });
                 }
             }
 
