@@ -20,30 +20,30 @@ namespace SimpleRest.Core
         /// <summary>
         /// Initializes all rest bootstrappers
         /// </summary>
-        /// <param name="httpapplications"></param>
-        public static void InitializeAllRestBootstrappers(bool ignorePreviouslyInitialized = true, bool ignoreAssemblyResolveErrors = true, params IRestBootstrapper[] httpapplications)
+        /// <param name="bootstrappers"></param>
+        public static void InitializeAllRestBootstrappers(bool ignorePreviouslyInitialized = true, bool ignoreAssemblyResolveErrors = true, params IRestBootstrapper[] bootstrappers)
         {
             // With no bootstrappers given, all are discovered from loaded and bin assemblies; this
             // needs a current HttpContext.
-            if (httpapplications == null || httpapplications.Count() == 0)
+            if (bootstrappers == null || bootstrappers.Count() == 0)
             {
                 var allBootstrappers = GetAllRestBootstrappers(ignoreAssemblyResolveErrors);
                 if (allBootstrappers != null)
-                    httpapplications = allBootstrappers.ToArray();
+                    bootstrappers = allBootstrappers.ToArray();
             }
-            if (httpapplications == null)
+            if (bootstrappers == null)
                 return;
 
             #region PreInitialize
 
-            foreach (var httpapp in httpapplications)
+            foreach (var bootstrapper in bootstrappers)
             {
                 // When ignorePreviouslyInitialized is true every bootstrapper runs again;
                 // otherwise only those not yet recorded run.
                 if (ignorePreviouslyInitialized ||
-                    (!ignorePreviouslyInitialized && !RegisteredBootstrappers.Contains(httpapp)))
+                    (!ignorePreviouslyInitialized && !RegisteredBootstrappers.Contains(bootstrapper)))
                 {
-                    httpapp.PreInitialize();
+                    bootstrapper.PreInitialize();
                 }
             }
             #endregion
@@ -51,14 +51,14 @@ namespace SimpleRest.Core
             // Maps each assembly to the configuration used to scan it; the first bootstrapper
             // naming an assembly decides its configuration.
             var bootstrapperLookup = new Dictionary<Assembly, Configuration>();
-            foreach (var httpapp in httpapplications)
+            foreach (var bootstrapper in bootstrappers)
             {
-                if (ignorePreviouslyInitialized || !RegisteredBootstrappers.Contains(httpapp))
+                if (ignorePreviouslyInitialized || !RegisteredBootstrappers.Contains(bootstrapper))
                 {
                     Configuration configurationObjectToBeApplied = null;
                     var eventArgs = new ApplicationExecutionEventArgs();
                     // The bootstrapper passes itself as the sender.
-                    httpapp.Initialize(httpapp, eventArgs);
+                    bootstrapper.Initialize(bootstrapper, eventArgs);
                     // Explicitly named services are registered before any assembly scanning below.
                     foreach (var srvType in eventArgs.ServicesToRegister)
                     {
@@ -90,12 +90,12 @@ namespace SimpleRest.Core
             #endregion
             #region PostInitialize
             // Runs after all services, named and scanned, are registered.
-            foreach (var httpapp in httpapplications)
+            foreach (var bootstrapper in bootstrappers)
             {
                 if ((ignorePreviouslyInitialized ||
-                     (!ignorePreviouslyInitialized && !RegisteredBootstrappers.Contains(httpapp))))
+                     (!ignorePreviouslyInitialized && !RegisteredBootstrappers.Contains(bootstrapper))))
                 {
-                    httpapp.PostInitialize();
+                    bootstrapper.PostInitialize();
                 }
             }
             #endregion
@@ -103,9 +103,9 @@ namespace SimpleRest.Core
 
             // Recorded only after all three passes, so a failure earlier leaves the batch
             // unrecorded.
-            foreach (var httpapp in httpapplications)
+            foreach (var bootstrapper in bootstrappers)
             {
-                if (!RegisteredBootstrappers.Contains(httpapp)) RegisteredBootstrappers.Add(httpapp);
+                if (!RegisteredBootstrappers.Contains(bootstrapper)) RegisteredBootstrappers.Add(bootstrapper);
             }
 
             #endregion
@@ -113,10 +113,10 @@ namespace SimpleRest.Core
         /// <summary>
         /// Initializes all rest bootstrappers
         /// </summary>
-        /// <param name="httpapplications"></param>
-        public static void InitializeAllRestBootstrappers(params IRestBootstrapper[] httpapplications)
+        /// <param name="bootstrappers"></param>
+        public static void InitializeAllRestBootstrappers(params IRestBootstrapper[] bootstrappers)
         {
-            InitializeAllRestBootstrappers(true, true, httpapplications);
+            InitializeAllRestBootstrappers(true, true, bootstrappers);
         }
 
         /// <summary>
