@@ -130,7 +130,6 @@ namespace SimpleRest.Core
             if (assembilies == null || assembilies.Length == 0)
                 return null;
             var results = new List<IRestBootstrapper>();
-            IRestBootstrapper obj;
 
             foreach (var assembly in assembilies)
             {
@@ -145,8 +144,7 @@ namespace SimpleRest.Core
                             // One that cannot be created is skipped alone when errors are ignored.
                             try
                             {
-                                obj = Activator.CreateInstance(type) as IRestBootstrapper;
-                                results.Add(obj);
+                                results.Add(Activator.CreateInstance(type) as IRestBootstrapper);
                             } catch (Exception) {
                                 if(ignoreAssemblyResolveErrors == false)
                                     throw;
