@@ -50,7 +50,7 @@ namespace SimpleRest.Core
             #region Initialize
             // Maps each assembly to the configuration used to scan it; the first bootstrapper
             // naming an assembly decides its configuration.
-            var bootstrapperLookup = new Dictionary<Assembly, Configuration>();
+            var assemblyConfigurations = new Dictionary<Assembly, Configuration>();
             foreach (var bootstrapper in bootstrappers)
             {
                 if (ignorePreviouslyInitialized || !RegisteredBootstrappers.Contains(bootstrapper))
@@ -75,17 +75,17 @@ namespace SimpleRest.Core
                     if (eventArgs.Assembilies == null) continue;
                     foreach (var item in eventArgs.Assembilies)
                     {
-                        if (!bootstrapperLookup.ContainsKey(item))
-                            bootstrapperLookup.Add(item, configurationObjectToBeApplied);
+                        if (!assemblyConfigurations.ContainsKey(item))
+                            assemblyConfigurations.Add(item, configurationObjectToBeApplied);
                     }
                 }
             }
 
             // Scanning happens only after all bootstrappers have initialized, so each assembly is
             // scanned once.
-            foreach (var assemb in bootstrapperLookup.Keys)
+            foreach (var assemb in assemblyConfigurations.Keys)
             {
-                ServiceDiscoveryFactory.ScanAndRegisterServices(bootstrapperLookup[assemb], assemb);
+                ServiceDiscoveryFactory.ScanAndRegisterServices(assemblyConfigurations[assemb], assemb);
             }
             #endregion
             #region PostInitialize
