@@ -104,7 +104,7 @@ namespace SimpleRest.Core
 					{
 						// Each call adds a new route, so scanning the same assembly twice
 						// registers its services twice.
-						var route = RegisterService(eachType, configuration);
+						RegisterService(eachType, configuration);
 					}
 				}
 		}
