@@ -19,11 +19,11 @@ namespace SimpleRest.Core
 		/// </summary>
 		static ServiceDiscoveryFactory()
 		{
-			ServiceRegistered +=new ServiceRegisteredEventHandler(ServiceHelper_ServiceRegistered);
+			ServiceRegistered +=new ServiceRegisteredEventHandler(ServiceDiscoveryFactory_ServiceRegistered);
 
 		}
 
-		static void ServiceHelper_ServiceRegistered(ServiceRegisteredEventArgs e)
+		static void ServiceDiscoveryFactory_ServiceRegistered(ServiceRegisteredEventArgs e)
 		{
 		}
 
