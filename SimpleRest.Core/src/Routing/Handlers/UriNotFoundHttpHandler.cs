@@ -17,7 +17,7 @@ namespace SimpleRest.Core.Routing.Handlers {
     }
 
     public void ProcessRequest(HttpContext context) {
-      context.Response.StatusCode = 404;
+      context.Response.StatusCode = (int)System.Net.HttpStatusCode.NotFound;
     }
   }
 }
