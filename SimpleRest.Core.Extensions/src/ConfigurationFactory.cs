@@ -74,8 +74,8 @@ namespace SimpleRest.Core.Extensions
                     var uriRoute = RouteUtility.Routes.FirstOrDefault(d => d is System.Web.Routing.Route && IsSameUrl((d as System.Web.Routing.Route).Url.Trim('/'), operation.RouteUri.TrimEnd('/') + ".SAMPLE"));
                     if (uriRoute == null)
                     {
-                        var xsdRoute = new Routes.SampleResponseRoute(new Pipeline(operation.ServiceType), operation.Configuration, operation.RouteUri, route, operation.TargetMethod.ReturnType);
-                        RouteUtility.Routes.Insert(0, xsdRoute);
+                        var sampleResponseRoute = new Routes.SampleResponseRoute(new Pipeline(operation.ServiceType), operation.Configuration, operation.RouteUri, route, operation.TargetMethod.ReturnType);
+                        RouteUtility.Routes.Insert(0, sampleResponseRoute);
                     }
                 }
             }
