@@ -39,7 +39,7 @@ namespace SimpleRest.Core.Extensions.Documentation
             //iterate through the service, if more than general description is provided within the service, throw exception
             var routes = RouteUtility.GetRegisteredServiceRoutes(serviceType);
             var serviceTypeList = routes.Select(d => d.ServiceType).ToList();
-            foreach (var contentType in configuration.MediaTypeFormatters)
+            foreach (var formatter in configuration.MediaTypeFormatters)
             {
                 // The null check that follows always passes, because the list was just created.
                 if(doc.MediaTypeFormatters == null)
@@ -49,7 +49,7 @@ namespace SimpleRest.Core.Extensions.Documentation
                 if (doc.MediaTypeFormatters != null)
                 {
                     string description = null;
-                    var attributes = contentType.GetType().GetCustomAttributes(true);
+                    var attributes = formatter.GetType().GetCustomAttributes(true);
                     foreach (var attribute in attributes)
                     {
                         if (attribute is GeneralDescriptionAttribute)
@@ -60,7 +60,7 @@ namespace SimpleRest.Core.Extensions.Documentation
                     doc.MediaTypeFormatters.Add(new MediaTypeFormatter()
                     {
                         Description = description,
-                        SupportedMediaTypes = contentType.SupportedMediaTypes.ToList()
+                        SupportedMediaTypes = formatter.SupportedMediaTypes.ToList()
                     });
                 }
             }
