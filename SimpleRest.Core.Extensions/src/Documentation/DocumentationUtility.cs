@@ -64,9 +64,9 @@ namespace SimpleRest.Core.Extensions.Documentation
                     });
                 }
             }
-            foreach (var valueType in serviceTypeList)
+            foreach (var routeServiceType in serviceTypeList)
             {
-                foreach (var attribute in valueType.GetCustomAttributes(true))
+                foreach (var attribute in routeServiceType.GetCustomAttributes(true))
                 {
                     if (attribute is GeneralDescriptionAttribute)
                     {
@@ -74,7 +74,7 @@ namespace SimpleRest.Core.Extensions.Documentation
                         // the service; a second one throws.
                         if (generalDescriptionFound)
                         {
-                            throw new GeneralDescriptionException(RouteUtility.GetRoutePrefix(valueType));
+                            throw new GeneralDescriptionException(RouteUtility.GetRoutePrefix(routeServiceType));
                         }
                         generalDescriptionFound = true;
                         doc.Description = (attribute as GeneralDescriptionAttribute).Description;
@@ -100,7 +100,7 @@ namespace SimpleRest.Core.Extensions.Documentation
                 Resource resource = null;
                 // Sorting by path (the template without its query string) puts operations with the
                 // same path next to each other, so one Resource collects all of their verbs.
-                var operations = RouteUtility.GetOperations(valueType).OrderBy(d => d.UriTemplate.Split('?')[0].Trim('/').ToLower()).ToList();
+                var operations = RouteUtility.GetOperations(routeServiceType).OrderBy(d => d.UriTemplate.Split('?')[0].Trim('/').ToLower()).ToList();
                 foreach (var operation in operations)
                 {
                     // Compares the path without its query string, case-insensitively. Example:
