@@ -28,9 +28,8 @@ namespace SimpleRest.Core.Extensions.Media
 
         public object DeSerialize(Stream stream, Type type)
         {
-            var inputStream = stream;
             // Reads the whole body from its start, however many Read calls that takes.
-            byte[] inputByteArray = FileSystemWatcherUtility.ReadToEnd(inputStream);
+            byte[] inputByteArray = FileSystemWatcherUtility.ReadToEnd(stream);
 
             Dictionary<string, string> parsedQueryString = new Dictionary<string, string>();
             var inputString = Encoding.UTF8.GetString(inputByteArray);

@@ -61,9 +61,7 @@ namespace SimpleRest.Core.Extensions.Media
                 outString = JsonConvert.SerializeObject(obj);
             }
 
-            var memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(outString));
-
-            return memoryStream;
+            return new MemoryStream(Encoding.UTF8.GetBytes(outString));
         }
 
         public object DeSerialize(Stream stream, Type type)
@@ -74,19 +72,15 @@ namespace SimpleRest.Core.Extensions.Media
                 return null;
             }
 
-            Stream itemStream = stream;
-
             // Reads the whole body from its start, however many Read calls that takes.
-            var itemBytes = ReadToEnd(itemStream);
+            var itemBytes = ReadToEnd(stream);
 
             if (itemBytes.Length == 0)
             {
                 return null;
             }
 
-            var deSerializedObj = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(itemBytes), type);
-
-            return deSerializedObj;
+            return JsonConvert.DeserializeObject(Encoding.UTF8.GetString(itemBytes), type);
         }
 
         /// <summary>

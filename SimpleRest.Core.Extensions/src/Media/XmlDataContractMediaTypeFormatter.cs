@@ -60,9 +60,7 @@ namespace SimpleRest.Core.Extensions.Media
 
             DataContractSerializer xmlSerializer = new DataContractSerializer(type);
 
-            var deSerializedObj = xmlSerializer.ReadObject(item);
-
-            return deSerializedObj;
+            return xmlSerializer.ReadObject(item);
         }
 
         /// <summary>

@@ -102,9 +102,7 @@ namespace SimpleRest.Core.Extensions.Media
 
             XmlSerializer xmlSerializer = new XmlSerializer(type);
 
-            var deSerializedObj = xmlSerializer.Deserialize(item);
-
-            return deSerializedObj;
+            return xmlSerializer.Deserialize(item);
         }
 
         /// <summary>
