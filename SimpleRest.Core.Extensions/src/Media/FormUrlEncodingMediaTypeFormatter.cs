@@ -38,13 +38,13 @@ namespace SimpleRest.Core.Extensions.Media
             foreach (var q in all)
             {
                 // Text after a second '=' is dropped. Example: "a=b=c" gives "b".
-                var key = q.Split('=');
-                var left = HttpUtility.UrlDecode(key[0]);
+                var pair = q.Split('=');
+                var left = HttpUtility.UrlDecode(pair[0]);
 
                 var right = "";
-                if (key.Length > 1)
+                if (pair.Length > 1)
                 {
-                    right = HttpUtility.UrlDecode(key[1]);
+                    right = HttpUtility.UrlDecode(pair[1]);
                 }
 
                 // A repeated key, as multi-select lists and checkbox groups send, keeps every value
