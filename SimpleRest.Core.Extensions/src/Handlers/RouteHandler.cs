@@ -30,7 +30,7 @@ namespace SimpleRest.Core.Extensions.Handlers
                 var routeData = RouteUtility.GetRouteData(url, context.Request.HttpMethod);
                 if(routeData != null)
                 {
-                    var httpContextBase = new HttpContextWrapper(context) as HttpContextBase;
+                    var httpContextBase = new HttpContextWrapper(context);
                     var requestContext = new System.Web.Routing.RequestContext(httpContextBase, routeData);
                     IHttpHandler handler = null;
                     handler = routeData.RouteHandler.GetHttpHandler(requestContext);

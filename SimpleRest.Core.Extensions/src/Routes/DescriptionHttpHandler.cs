@@ -60,7 +60,7 @@ namespace SimpleRest.Core.Extensions.Routes
                     return;
                 }
 
-                var description = (object) null;
+                object description = null;
                 try
                 {
                     // Only an ExtendedConfiguration may supply its own description handler. Any other
