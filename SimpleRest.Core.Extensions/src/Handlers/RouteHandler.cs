@@ -45,7 +45,7 @@ namespace SimpleRest.Core.Extensions.Handlers
                 else
                 {
                     // No route takes this URL and verb.
-                    context.Response.StatusCode = 404;
+                    context.Response.StatusCode = (int)System.Net.HttpStatusCode.NotFound;
                 }
             }
             catch(System.Threading.ThreadAbortException)
@@ -56,7 +56,7 @@ namespace SimpleRest.Core.Extensions.Handlers
                 // Any other error answers as an operation's would: a web exception's own status,
                 // else 500, with no partly written body.
                 context.Response.Clear();
-                context.Response.StatusCode = x is WebExceptionBase ? (int)(x as WebExceptionBase).StatusCode : 500;
+                context.Response.StatusCode = x is WebExceptionBase ? (int)(x as WebExceptionBase).StatusCode : (int)System.Net.HttpStatusCode.InternalServerError;
             }
         }
     }

@@ -117,11 +117,11 @@ namespace SimpleRest.Core.Extensions.Routes
             }
             else if (!canProcess)
             {
-                context.Response.StatusCode = 204;
+                context.Response.StatusCode = (int)HttpStatusCode.NoContent;
             }
             else if (!isValid)
             {
-                context.Response.StatusCode = 500;
+                context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
             }
 
             // Response handlers run after the status is set and before End sends the response.
