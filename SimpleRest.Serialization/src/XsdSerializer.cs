@@ -131,9 +131,7 @@ namespace SimpleRest.Serialization
                 returnValue.Append("</xs:schema>");
             }
 
-            var returnStr = returnValue.ToString().Replace("\"", "\"");
-
-            return returnStr;
+            return returnValue.ToString().Replace("\"", "\"");
         }
 
         /// <summary>

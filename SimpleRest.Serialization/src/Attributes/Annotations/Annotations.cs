@@ -42,9 +42,7 @@ namespace SimpleRest.Serialization.Attributes.Annotations
             // Only digits are counted, not a sign or the culture's decimal separator. A float or
             // double is written out without an exponent, so 1E+20 has 21 digits.
             var text = value is float || value is double ? ((IFormattable)value).ToString("0." + new string('#', 340), CultureInfo.InvariantCulture) : value.ToString();
-            int i = text.Count(char.IsDigit);
-
-            return i == this.ExactNumberOfDigits;
+            return text.Count(char.IsDigit) == this.ExactNumberOfDigits;
         }
 
         private static List<Type> ValidTypes = new List<Type>()
