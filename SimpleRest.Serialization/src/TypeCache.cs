@@ -366,7 +366,7 @@ namespace SimpleRest.Serialization
             return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>);
         }
 
-        public static Type GetNullableType(Type type)
+        public static Type GetNullableUnderlyingType(Type type)
         {
             if(!IsNullableType(type))
             {

@@ -307,7 +307,7 @@ namespace SimpleRest.Serialization
                 var attributeProperty = GetNamedProperty(type, attribute.Name);
                 if (attributeProperty != null && TypeCache.IsPrimiviteType(attributeProperty.PropertyType, true))
                 {
-                    var attributeType = TypeCache.GetNullableType(attributeProperty.PropertyType) ?? attributeProperty.PropertyType;
+                    var attributeType = TypeCache.GetNullableUnderlyingType(attributeProperty.PropertyType) ?? attributeProperty.PropertyType;
                     attributeProperty.SetValue(obj, attribute.Value.Length == 0 && attributeType.IsValueType ? null
                         : attributeType == typeof(Guid) ? new Guid(attribute.Value)
                         : attributeType.IsEnum ? Enum.Parse(attributeType, attribute.Value)
@@ -356,7 +356,7 @@ namespace SimpleRest.Serialization
                         {
                             object value = null;
                             // A nullable property takes a value of its underlying type.
-                            var valueType = TypeCache.GetNullableType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
+                            var valueType = TypeCache.GetNullableUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
 
                             // A null value was written as a self-closing element, whose text is
                             // empty: a value type then gets null or its default value.
