@@ -34,12 +34,12 @@ namespace SimpleRest.Serialization
                 {
                     if (prop.CanWrite && values.ContainsKey(prop.Name))
                     {
-                        string nvp = values[prop.Name];
-                        if (nvp != null)
+                        string fieldValue = values[prop.Name];
+                        if (fieldValue != null)
                         {
                             // Parses with the current culture, and a malformed value throws
                             // FormatException.
-                            prop.SetValue(obj, Convert.ChangeType(nvp, prop.PropertyType), null);
+                            prop.SetValue(obj, Convert.ChangeType(fieldValue, prop.PropertyType), null);
                             // Removes the key it uses, so the caller's dictionary is changed.
                             values.Remove(prop.Name);
                         }
