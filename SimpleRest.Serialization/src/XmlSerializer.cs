@@ -135,9 +135,9 @@ namespace SimpleRest.Serialization
                         {
                             elementName = xmlElementAttribute.Name;
 
-                            foreach (var invalidChar in elementName)
+                            foreach (var character in elementName)
                             {
-                                if (!char.IsLetterOrDigit(invalidChar))
+                                if (!char.IsLetterOrDigit(character))
                                 {
                                      throw new Exception("The property name may not contain illegal xml characters.");
                                 }
