@@ -21,25 +21,25 @@ namespace SimpleRest.Core.Extensions.OAuth
       : this()
     { AuthorizationAuthority = authorizationAuthority; }
 
-    public ExecuteResponseHandler Execute(MessageHandlerContext request)
+    public ExecuteResponseHandler Execute(MessageHandlerContext requestContext)
     {
       ProtectedResourceAttribute prAttr = null;
-      if (request.TargetOperation == null || request.TargetOperation.TargetMethod == null)
+      if (requestContext.TargetOperation == null || requestContext.TargetOperation.TargetMethod == null)
       {
         return null;
       }
-      prAttr = GetProtectedResourceAttribute(request.TargetOperation.TargetMethod);
+      prAttr = GetProtectedResourceAttribute(requestContext.TargetOperation.TargetMethod);
 
       if (prAttr == null)
       {
-        prAttr = GetProtectedResourceAttribute(request.TargetService);
+        prAttr = GetProtectedResourceAttribute(requestContext.TargetService);
         if (prAttr == null)
         {
           return null;
         }
       }
 
-      var authHeader = request.Request.Headers.FirstOrDefault(d => d.Key.ToLower().Equals("authorization"));
+      var authHeader = requestContext.Request.Headers.FirstOrDefault(d => d.Key.ToLower().Equals("authorization"));
 
       string authHeaderValue = null;
 
@@ -94,7 +94,7 @@ namespace SimpleRest.Core.Extensions.OAuth
       switch (schemeType.ToLower())
       {
         case ("bearer"):
-          isValid = service.IsAuthorized(new BearerToken { Value = authHeaderValue }, prAttr.ResourceKey, request.TargetOperation);
+          isValid = service.IsAuthorized(new BearerToken { Value = authHeaderValue }, prAttr.ResourceKey, requestContext.TargetOperation);
           break;
         case ("mac"):
           var id = "";
@@ -145,7 +145,7 @@ namespace SimpleRest.Core.Extensions.OAuth
             }
           }
 
-          isValid = service.IsAuthorized(new MacToken { ext = ext, id = id, mac = mac, nonce = nonce, ts = ts }, prAttr.ResourceKey, request.TargetOperation);
+          isValid = service.IsAuthorized(new MacToken { ext = ext, id = id, mac = mac, nonce = nonce, ts = ts }, prAttr.ResourceKey, requestContext.TargetOperation);
           break;
         default:
           throw new InvalidRequestException();
