@@ -165,9 +165,7 @@ namespace SimpleRest.Core.Extensions.OAuth
       {
         if (customAttr is ProtectedResourceAttribute)
         {
-          var prAttr = customAttr as ProtectedResourceAttribute;
-
-          return prAttr;
+          return customAttr as ProtectedResourceAttribute;
         }
       }
       return null;
@@ -179,10 +177,7 @@ namespace SimpleRest.Core.Extensions.OAuth
       {
         if (customAttr is ProtectedResourceAttribute)
         {
-          var prAttr = customAttr as ProtectedResourceAttribute;
-
-          
-          return prAttr;
+          return customAttr as ProtectedResourceAttribute;
         }
       }
       return null;
