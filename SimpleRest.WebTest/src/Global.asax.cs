@@ -42,7 +42,7 @@ namespace SimpleRest.WebTest
 			{
 				//use exception logger/tracer...
 				//clients get the message of a web error (status and error code) only, never a stack trace
-				args.ResponseMessage.Content = args.Exception is SimpleRest.Core.Exceptions.WebExceptionBase ? (object)args.Exception.Message : "An internal error occurred.";
+				args.ResponseMessage.Content = args.Exception is SimpleRest.Core.Exceptions.WebExceptionBase ? args.Exception.Message : "An internal error occurred.";
 			};
 			configuration.ApplyOAuthWorkflow();
 			configuration.CreateServiceInstance = (service) =>
