@@ -15,7 +15,7 @@ namespace SimpleRest.WebTest.Entities
         {
             // Amount is a whole number from 1 to 99; GUID suffixes keep names and descriptions
             // distinct between mocks.
-            var prod = new Product
+            return new Product
             {
                 Id = id,
                 Name = "Some Name - " + Guid.NewGuid().ToString(),
@@ -35,7 +35,6 @@ namespace SimpleRest.WebTest.Entities
                     }
                 }
             };
-            return prod;
         }
         public string Id { get; set; }
 

@@ -19,7 +19,7 @@ namespace SimpleRest.WebTest.Entities
             if (String.IsNullOrWhiteSpace(id)) { id = Guid.NewGuid().ToString(); }
             // Next excludes its upper bound, so Rating is 1 to 9 as text, Score lies in [0, 999),
             // e.g. 500 × 0.5 = 250, and IsVisible is true or false with equal odds.
-            var rev = new Review
+            return new Review
             {
                 Id = id,
                 Url = "http://www." + Guid.NewGuid().ToString("N") + ".com",
@@ -34,8 +34,6 @@ namespace SimpleRest.WebTest.Entities
                 Score = rand.Next(1, 1000) * rand.NextDouble(),
                 IsVisible = Convert.ToBoolean(rand.Next(0, 2))
             };
-
-            return rev;
         }
 
         /// <summary>
