@@ -83,9 +83,9 @@ namespace SimpleRest.WebTest
 
 		private string GetCompleteUrl(string rootUrl, string routeUrl)
 		{
-			string rootUrl2 = rootUrl.Replace('\\', '/').Trim().TrimEnd('/');
-			string routeUrl2 = routeUrl.Trim().Replace('\\', '/').TrimStart('/');
-			return rootUrl2 + "/" + routeUrl2;
+			string trimmedRootUrl = rootUrl.Replace('\\', '/').Trim().TrimEnd('/');
+			string trimmedRouteUrl = routeUrl.Trim().Replace('\\', '/').TrimStart('/');
+			return trimmedRootUrl + "/" + trimmedRouteUrl;
 		}
 
 		protected void TreeView1_SelectedNodeChanged(object sender, EventArgs e)
