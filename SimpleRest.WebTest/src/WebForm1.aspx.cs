@@ -99,10 +99,9 @@ namespace SimpleRest.WebTest
 			{
 				OperationDiv.Visible = true;
 				resource = node.Parent.Text;
-				string tempMethod = node.Text;
-				string[] temp = tempMethod.Split(' ');
-				uri = temp[1];
-				method = temp[0];
+				string[] methodAndUri = node.Text.Split(' ');
+				uri = methodAndUri[1];
+				method = methodAndUri[0];
 			}
 			else if (node.Parent == null)
 			{
