@@ -29,7 +29,7 @@ namespace DortaVel.SimpleRest.Serialization
                 return this.SerializeCollection(obj);
             }
             else
-                return Serialize(obj, (string)null);
+                return Serialize(obj, null);
         }
 
         private string GetXmlString(string key, string value)
