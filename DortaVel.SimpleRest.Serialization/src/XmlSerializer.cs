@@ -145,7 +145,7 @@ namespace DortaVel.SimpleRest.Serialization
                             {
                                 if(ObjectCache.IsCollectionType(propertyInfo.PropertyType) && !ObjectCache.IsPrimiviteType(propertyInfo.PropertyType))
                                 {
-                                    Type type = ObjectCache.GetGenericArgumentForCollection(propertyInfo.PropertyType);
+                                    ObjectCache.GetGenericArgumentForCollection(propertyInfo.PropertyType);
                                     builder.Append(SerializeCollection(propertyValue, propertyInfo)).Append("\n");
 
                                 }
@@ -335,7 +335,7 @@ namespace DortaVel.SimpleRest.Serialization
                                 // Nested objects are created fresh, filled from the node's
                                 // children, then assigned.
                                 object val = Activator.CreateInstance(info.PropertyType);
-                                object test = this.DeSerialize(val, node);
+                                this.DeSerialize(val, node);
                                 info.SetValue(obj, val, null);
                             }
                         }
