@@ -264,9 +264,9 @@ namespace DortaVel.SimpleRest.Serialization
                         // Guid is not IConvertible, so it is built from the text directly.
                         if(genericArg.FullName == typeof(Guid).FullName)
                         {
-                            object obj2 = new Guid(node.InnerText);
+                            object guid = new Guid(node.InnerText);
                             info.Invoke(obj, new object[] {
-								obj2
+								guid
 							});
                         }
                         else
@@ -323,8 +323,8 @@ namespace DortaVel.SimpleRest.Serialization
                                     {
                                         object temp = Activator.CreateInstance(ObjectCache.GetGenericArgumentForCollection(info.PropertyType));
                                         this.DeSerialize(temp, subNode);
-                                        MethodInfo infoo = info.PropertyType.GetMethod("Add");
-                                        infoo.Invoke(o, new object[] { temp });
+                                        MethodInfo addMethod = info.PropertyType.GetMethod("Add");
+                                        addMethod.Invoke(o, new object[] { temp });
                                         ++i;
                                     }
                                 }
