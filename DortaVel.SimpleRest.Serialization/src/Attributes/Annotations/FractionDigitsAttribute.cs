@@ -27,13 +27,13 @@ namespace DortaVel.SimpleRest.Serialization.Attributes.Annotations
 			// The text is written in the invariant culture and only '.' splits it, so 3.14159 with
 			// a maximum of 2 fails, while 3.1 passes, whatever the server's culture.
 			string[] portions = string.Format(CultureInfo.InvariantCulture, "{0}", value).Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-			string decimalPorition = portions.Length > 1 ? portions[1] : null;
+			string decimalPortion = portions.Length > 1 ? portions[1] : null;
 
 			// Whole numbers have no fraction part and always pass.
-			if(decimalPorition == null)
+			if(decimalPortion == null)
 				return true;
 
-			if(decimalPorition.Length > this.MaximumDigigs)
+			if(decimalPortion.Length > this.MaximumDigigs)
 				return false;
 			return true;
 		}
