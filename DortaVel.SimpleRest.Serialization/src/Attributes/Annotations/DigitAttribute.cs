@@ -34,9 +34,9 @@ namespace DortaVel.SimpleRest.Serialization.Attributes.Annotations
 			// separator, so 12.34 and -12.34 give 4 digits and 100 gives 3. A float or double is
 			// written out without an exponent, so 1E+20 gives 21.
 			string text = value is float || value is double ? ((IFormattable)value).ToString("0." + new string('#', 340), CultureInfo.InvariantCulture) : value.ToString();
-			int foundNum = text.Count(char.IsDigit);
+			int digitCount = text.Count(char.IsDigit);
 
-			return foundNum == this.ExactNumberOfDigits;
+			return digitCount == this.ExactNumberOfDigits;
 		}
 
 		static List<Type> ValidTypes = new List<Type>() {
