@@ -40,9 +40,7 @@ namespace DortaVel.SimpleRest.Core.Extensions.Routes
                 {
                     if (customisedAttribute is IWebInvokeAttribute)
                     {
-                        System.Reflection.MethodInfo info = (methodInfo);
-
-                        Type outputTypeOrGenericWrapped = info.ReturnType;
+                        Type outputTypeOrGenericWrapped = methodInfo.ReturnType;
                         // Unwraps at most two levels of single-argument generics, e.g.
                         // Task<List<Order>> becomes Order. Types with two or more generic
                         // arguments are kept as they are.
