@@ -73,9 +73,9 @@ namespace DortaVel.SimpleRest.Core.Extensions.Routes
                 }
             }
 
-            XsdSerializer serlizer = new XsdSerializer();
+            XsdSerializer serializer = new XsdSerializer();
 
-            context.Response.Write(serlizer.Serialize(typesToImport.ToArray()));
+            context.Response.Write(serializer.Serialize(typesToImport.ToArray()));
         }
 
     }
