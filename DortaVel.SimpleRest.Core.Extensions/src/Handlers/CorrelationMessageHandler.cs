@@ -15,15 +15,15 @@ namespace DortaVel.SimpleRest.Core.Extensions.Handlers
         public ExecuteResponseHandler Execute(IHttpRequestMessage request)
         {
             // "N" format gives 32 hex digits with no hyphens.
-            Header corrrelationIdHeader = new Header(CorrelationIdKey, Guid.NewGuid().ToString("N"));
+            Header correlationIdHeader = new Header(CorrelationIdKey, Guid.NewGuid().ToString("N"));
         
-            request.Headers.Add(corrrelationIdHeader);
+            request.Headers.Add(correlationIdHeader);
 
             // The returned callback captures the same header object, so request and response carry
             // an identical id.
             return (response) =>
             {
-                response.ResponseHeaders.Add(corrrelationIdHeader);
+                response.ResponseHeaders.Add(correlationIdHeader);
             };
         }
     }
