@@ -328,7 +328,7 @@ namespace DortaVel.SimpleRest.Core.Routing {
 
       //build routes to be used for comparison
       string _route = route.Split(new []{'?'})[0].Trim(new []{'/', '\\', ' '}).Replace("\\", "/");
-      string _uri = versionedService.GetVersionServiceRoot().Trim(new[] { '/', '\\', ' ' }).Replace("\\", "/");
+      string serviceRoot = versionedService.GetVersionServiceRoot().Trim(new[] { '/', '\\', ' ' }).Replace("\\", "/");
 
       //look for match
       foreach(MethodInfo method in service.GetMethods()) {
@@ -343,11 +343,11 @@ namespace DortaVel.SimpleRest.Core.Routing {
         }
 
         if(webInvoke != null) {
-          string endResult = ((webInvoke.UriTemplate ?? "").Split(new []{ '?' })[0]).Trim(new[] { '/', '\\', ' ' }).Replace("\\", "/");
+          string templatePath = ((webInvoke.UriTemplate ?? "").Split(new []{ '?' })[0]).Trim(new[] { '/', '\\', ' ' }).Replace("\\", "/");
           // An empty template matches the service root itself; otherwise root + "/" + template,
           // e.g. "api/v1" and "items/{id}" give "api/v1/items/{id}". Both sides are lowercased,
           // so the comparison ignores case.
-          string combined = ((string.IsNullOrEmpty(endResult) ? _uri : _uri + "/") + endResult).ToLower();
+          string combined = ((string.IsNullOrEmpty(templatePath) ? serviceRoot : serviceRoot + "/") + templatePath).ToLower();
           //if the request route maatches the combined service and operation route pattern
           if(_route.ToLower().Equals(combined))
             return method;
