@@ -155,10 +155,9 @@ namespace DortaVel.SimpleRest.Core.Routing {
       if( type == null ) throw new Exception("Unable to obtain route prefix for null type.");
       foreach(var attr in type.GetCustomAttributes(false)) {
         if(attr is ServiceAttribute) {
-          var serviceAttr = (attr as ServiceAttribute);
           // Trailing slashes are removed so prefixes can be joined with a single "/", e.g.
           // "api/v1/" becomes "api/v1".
-          return serviceAttr.GetVersionServiceRoot().TrimEnd(new []{'/','\\'});
+          return (attr as ServiceAttribute).GetVersionServiceRoot().TrimEnd(new []{'/','\\'});
         }
       }
       throw new Exception("Route prefix could not be determined.");
