@@ -57,7 +57,7 @@ namespace DortaVel.SimpleRest.WebTest.Entities
         public static Product GetMock(String id) {
             // Next excludes its upper bound, so Amount is a whole number from 1 to 99. The Guid
             // suffixes make each name and description differ per call.
-            var mock = new Product() {
+            return new Product() {
                 Id = id,
                 Name = "Some Name - " + Guid.NewGuid().ToString(),
                 Price = new Price() {
@@ -73,7 +73,6 @@ namespace DortaVel.SimpleRest.WebTest.Entities
                     }
                 }
             };
-            return mock;
         }
     }
 }
