@@ -195,8 +195,8 @@ namespace DortaVel.SimpleRest.Core.Routing {
     /// <summary>
     /// Returns an empty string when the method carries no IWebInvokeAttribute.
     /// </summary>
-    public static string GetHttpMethod(MethodInfo type) {
-      foreach(var attr in type.GetCustomAttributes(false)) {
+    public static string GetHttpMethod(MethodInfo method) {
+      foreach(var attr in method.GetCustomAttributes(false)) {
         if(attr is IWebInvokeAttribute) {
           return (attr as IWebInvokeAttribute).Method;
         }

@@ -13,13 +13,13 @@ namespace SimpleRest.Core.Extensions.Handlers
         public const string CorrelationIdKey = "x-correlation-id";
         public ExecuteResponseHandler Execute(MessageHandlerContext requestContext)
         {
-            var corrrelationIdHeader = new Header(CorrelationIdKey, Guid.NewGuid().ToString("N"));
-            requestContext.Request.Headers.Add(corrrelationIdHeader);
+            var correlationIdHeader = new Header(CorrelationIdKey, Guid.NewGuid().ToString("N"));
+            requestContext.Request.Headers.Add(correlationIdHeader);
 
             // The same header object is added to the response, so both carry the same id.
             return (response) =>
             {
-                response.ResponseHeaders.Add(corrrelationIdHeader);
+                response.ResponseHeaders.Add(correlationIdHeader);
             };
         }
     }
